@@ -1,0 +1,28 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class Alert : UIBase
+{
+    public static GameObject AlertPrefab;
+    public Button BtnClose;
+    public Text Message;
+
+    void Start()
+    {
+        BtnClose.onClick.AddListener(delegate {
+            Close();
+        });
+    }
+
+    /// <summary>
+    /// AlertPrefab must be assigned before the first call. The alert is popped up modally and the
+    /// text is set afterwards.
+    /// </summary>
+    public static Alert Create(string message) {
+        var o = GameObject.Instantiate(AlertPrefab).GetComponent<Alert>() as Alert;
+        PopUpMgr.getInstance().PopUp(o.gameObject, true);
+        o.Message.text = message;
+
+        return o;
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface IRemoteData
+{
+    int id { get; set; }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public static class ItemTags
+{
+    public const string Piece = "Piece";
+}

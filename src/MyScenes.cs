@@ -1,0 +1,115 @@
+using PureMVC.Patterns;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+/// <summary>
+/// Page listing the user's saved scenes, with view, delete, share and share-history actions.
+/// </summary>
+public class MyScenes : BaseScenePage
+{
+    public GameObject ItemMenuPrefab;
+
+    public GameObject EmptyTip;
+
+    private SceneProxy sceneProxy;
+
+    private GameObject ItemMenu;
+
+    private void Awake()
+    {
+        this.sceneProxy = (PureMVC.Patterns.Facade.Instance.RetrieveProxy("SceneProxy") as SceneProxy);
+    }
+
+    protected override void UpdateDateList()
+    {
+        base.UpdateDateList();
+        this.SetListData(this.sceneProxy.GetMySceneList(this.sortBarHelper.GetSortFilter()));
+    }
+
+    /// <summary>
+    /// Same pooled rebuild as LocalTemplates, except that loading a tile sends "viewScene".
+    /// </summary>
+    public void SetListData(List<MySceneData> datas)
+    {
+        this.FreeItemObjs();
+        Resources.UnloadUnusedAssets();
+        for (int i = 0; i < datas.Count; i++)
+        {
+            GameObject itemObj = this.GetItemObj();
+            MySceneItem item = itemObj.GetComponent<MySceneItem>();
+            MySceneData data = datas[i];
+            item.Data = data;
+            item.LoadThumb(FileUtil.GetPersistantFileURL(data.thumb));
+            item.BtnMenu.onClick.RemoveAllListeners();
+            item.BtnMenu.onClick.AddListener((UnityAction)delegate
+            {
+                this.ShowMenu(item);
+            });
+            item.BtnLoad.onClick.RemoveAllListeners();
+            item.BtnLoad.onClick.AddListener((UnityAction)delegate
+            {
+                PureMVC.Patterns.Facade.Instance.SendNotification("viewScene", (object)data);
+            });
+            item.Label.text = StringUtil.LimitCharCount(data.name, 20);
+        }
+        this.EmptyTip.SetActive(datas.Count == 0);
+    }
+
+    private void ShowMenu(MySceneItem item)
+    {
+        if ((Object)this.ItemMenu == (Object)null)
+        {
+            this.ItemMenu = Object.Instantiate(this.ItemMenuPrefab);
+        }
+        // With false, the menu keeps its local layout when moved; localPosition is then reset to
+        // the item's centre.
+        this.ItemMenu.transform.SetParent(item.transform, false);
+        this.ItemMenu.transform.localPosition = Vector2.zero;
+        this.ItemMenu.AddComponent<CloseWhenOutInteract>();
+        // Listeners build up each time the menu opens, because they are added without clearing the
+        // old ones first.
+        this.ItemMenu.transform.Find("BtnDelete").gameObject.GetComponent<Button>().onClick.AddListener((UnityAction)delegate
+        {
+            this.sceneProxy.DeleteScene(item.Data.id);
+            // A scene's files sit in MyScene/<flag>; the folder is deleted recursively along with
+            // the proxy record.
+            DirectoryInfo directoryInfo = new DirectoryInfo(FileUtil.GetPersistantFilePath("MyScene/" + item.Data.flag));
+            if (directoryInfo.Exists)
+            {
+                Directory.Delete(directoryInfo.FullName, true);
+            }
+            GameObject gameObject = item.gameObject;
+            // Destroy is deferred until the end of the frame, so childCount below still includes
+            // this item.
+            Object.Destroy(gameObject);
+            this.EmptyTip.SetActive(this.ItemContainer.childCount == 0);
+        });
+        this.ItemMenu.transform.Find("BtnShare").gameObject.GetComponent<Button>().onClick.AddListener((UnityAction)delegate
+        {
+            // Sharing is only tried when some network is reachable; otherwise an alert asks the
+            // user to connect first.
+            if (Application.internetReachability != NetworkReachability.NotReachable)
+            {
+                // The share helper is created on the framework object once and reused after that.
+                SceneShareHelper sceneShareHelper = FrameWork.Instace.GetComponent<SceneShareHelper>();
+                if ((Object)sceneShareHelper == (Object)null)
+                {
+                    sceneShareHelper = FrameWork.Instace.gameObject.AddComponent<SceneShareHelper>();
+                }
+                sceneShareHelper.ShareScene(item.Data);
+            }
+            else
+            {
+                Alert.Create("请先连接上网络");
+            }
+        });
+        this.ItemMenu.transform.Find("BtnShareHistory").GetComponent<Button>().onClick.AddListener((UnityAction)delegate
+        {
+            ShareHistory shareHistory = ModuleUtil.DisplayShareHistory();
+            shareHistory.ListHistoryByScene(item.Data.id);
+        });
+    }
+}
