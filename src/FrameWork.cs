@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
-using AssetBundles;
 using System.Collections.Generic;
-using SharedLogicLibrary;
 using PureMVC.Interfaces;
 using PureMVC.Patterns;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
-using SharedLogicLibrary;
 
 /// <summary>
 /// Tab toggles share one ToggleGroup. Only one content instance, named after its flag, exists in
