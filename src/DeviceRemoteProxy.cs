@@ -11,6 +11,10 @@ public class DeviceRemoteProxy : RemoteProxy<DeviceInfoData>
 				}
 		}
 
+		protected override string GetListJsonURI () {
+				return "user/" + Authority.GetAuthInfo ().uid + "/device.json";
+		}
+
 		public DeviceRemoteProxy () : base (NAME) {
 
 		}

@@ -146,11 +146,8 @@ public class MaskTextureProxy : PureMVC.Patterns.Proxy {
                 db.CloseConnection();
             }
             taskIdx++;
-            // The completion alert is never reached by chaining, because the next coroutine is
-            // only started while entries remain.
-            if (taskIdx < downTask.Count) {
-                FrameWork.Instace.StartCoroutine(download());
-            }
+            // The next run fetches the next entry, or shows the completion alert after the last.
+            FrameWork.Instace.StartCoroutine(download());
         } else {
             Alert.Create("花片更新完成");
             yield return 0;

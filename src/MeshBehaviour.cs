@@ -139,8 +139,20 @@ public class MeshBehaviour : MonoBehaviour, IBeginDragHandler, IDragHandler
         return true;
     }
 
+    // The position this surface added to its group's sum; OnDestroy takes it off again.
+    private Vector3 collectedPos;
+    void Awake()
+    {
+        CollectDelegate();
+    }
+
     void CollectDelegate()
     {
+        // Every surface adds its position and one to its group's slots before any Start runs, so
+        // the strips find their group centre.
+        collectedPos = transform.position;
+        AllTransform[(int)nowGroupNum] += collectedPos;
+        AllObjectNum[(int)nowGroupNum]++;
     }
     public void OnDisable()
     {
@@ -149,6 +161,8 @@ public class MeshBehaviour : MonoBehaviour, IBeginDragHandler, IDragHandler
     void OnDestroy()
     {
         SceneTextureMgr.MarkOutofUse(this.gameObject);
+        AllTransform[(int)nowGroupNum] -= collectedPos;
+        AllObjectNum[(int)nowGroupNum]--;
 
         if (material != null)
         {

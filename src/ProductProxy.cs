@@ -122,7 +122,9 @@ public class ProductProxy : Proxy {
         SQLiteHelper db = DB.GetDBHelper();
         string sql = "select * from product_class where id=" + sortId;
         SqliteDataReader reader = db.ExecuteQuery(sql);
-        return SQLiteUtil.ReadOne<ProductSortData>(System.Type.GetType("ProductSortData"), reader);
+        ProductSortData data = SQLiteUtil.ReadOne<ProductSortData>(System.Type.GetType("ProductSortData"), reader);
+        db.CloseConnection();
+        return data;
     }
 
     public List<LocalPDData> GetProductList(int sortId) {
