@@ -171,23 +171,28 @@ namespace UnityEngine
         });
 
         // NAME is an active object's name, or a path tail "A/B/C" (each name the parent of the next). When several
-        // objects match, the last one in hierarchy order wins: the topmost pop-up, the newest copy.
+        // objects match, the last one in hierarchy order wins (the topmost pop-up, the newest copy); "NAME#N" takes the
+        // N-th match (from 1) in hierarchy order instead.
         static GameObject Find(string name, TextWriter o)
         {
-            string[] parts = name.Split('/');
-            GameObject found = null;
+            int hash = name.LastIndexOf('#'), nth = 0;
+            string path = hash > 0 && int.TryParse(name.Substring(hash + 1), out nth) ? name.Substring(0, hash) : name;
+            string[] parts = path.Split('/');
+            var found = new List<GameObject>();
             void Walk(Transform t)
             {
                 if (!t.gameObject.activeSelf) return;
                 Transform a = t;
                 int i = parts.Length - 1;
                 while (i >= 0 && a != null && a.name == parts[i]) { a = a.parent; i--; }
-                if (i < 0) found = t.gameObject;
+                if (i < 0) found.Add(t.gameObject);
                 for (int c = 0; c < t.childCount; c++) Walk(t.GetChild(c));
             }
             foreach (var root in Frame.Roots()) Walk(root.transform);
-            if (found == null) o.WriteLine("no such object: " + name);
-            return found;
+            if (nth == 0) nth = found.Count;
+            if (nth >= 1 && nth <= found.Count) return found[nth - 1];
+            o.WriteLine("no such object: " + name);
+            return null;
         }
 
         // UI: the centre of the object's rect (screen pixels on the overlay canvas). 3D: its renderer's bounds centre

@@ -31,7 +31,7 @@ namespace UnityEngine
                 if (t != typeof(Object)) return null;
                 kind = Find(path, ".json") != null ? "GameObject" : Find(path, s_ImageExt) != null ? "Texture2D" : "TextAsset";
             }
-            string key = kind + ":" + path;
+            string key = kind + ":" + path.ToLowerInvariant();
             if (!s_Cache.TryGetValue(key, out var o) || o == null)
             {
                 o = LoadKind(path, kind);
@@ -42,12 +42,23 @@ namespace UnityEngine
             return t.IsInstanceOfType(o) ? o : null;
         }
 
+        // Resources paths ignore case, as in Unity.
         static string Find(string path, params string[] exts)
         {
             foreach (var e in exts)
             {
                 string f = Path.Combine(Root, path + e);
                 if (File.Exists(f)) return f;
+            }
+            string dir = Root;
+            string[] parts = path.Split('/');
+            for (int i = 0; i < parts.Length - 1 && dir != null; i++)
+                dir = Directory.Exists(dir) ? Directory.GetDirectories(dir).FirstOrDefault(d => string.Equals(Path.GetFileName(d), parts[i], StringComparison.OrdinalIgnoreCase)) : null;
+            if (dir == null || !Directory.Exists(dir)) return null;
+            foreach (var e in exts)
+            {
+                string f = Directory.GetFiles(dir).FirstOrDefault(x => string.Equals(Path.GetFileName(x), parts[parts.Length - 1] + e, StringComparison.OrdinalIgnoreCase));
+                if (f != null) return f;
             }
             return null;
         }
