@@ -160,9 +160,9 @@ public class MeshBehaviour : MonoBehaviour, IBeginDragHandler, IDragHandler
     }
     void OnDestroy()
     {
-        SceneTextureMgr.MarkOutofUse(this.gameObject);
         AllTransform[(int)nowGroupNum] -= collectedPos;
         AllObjectNum[(int)nowGroupNum]--;
+        SceneTextureMgr.MarkOutofUse(this.gameObject);
 
         if (material != null)
         {

@@ -11,19 +11,13 @@ namespace UnityEngine
 {
     public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
     public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
-    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
-    public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
 
     public static class Application
     {
         public delegate void LowMemoryCallback();
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
         // Never raised: the host does not run short of memory.
         public static event LowMemoryCallback lowMemory { add { } remove { } }
-        public static event LogCallback logMessageReceived;
-        internal static void RaiseLog(string c, string s, LogType t) => logMessageReceived?.Invoke(c, s, t);
 
         static string s_Persistent;
         public static string persistentDataPath
@@ -41,28 +35,15 @@ namespace UnityEngine
                 return s_Persistent;
             }
         }
-        public static string temporaryCachePath => Path.Combine(Path.GetTempPath(), productName);
-        public static string dataPath => AppContext.BaseDirectory.TrimEnd('/');
-        public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
 
         public static NetworkReachability internetReachability =>
             Enum.TryParse(Environment.GetEnvironmentVariable("NETWORK_REACHABILITY"), out NetworkReachability r)
                 ? r : NetworkReachability.ReachableViaLocalAreaNetwork;
 
-        public static RuntimePlatform platform => RuntimePlatform.Android;
-        public static bool isMobilePlatform => true;
-        public static bool isEditor => false;
-        public static bool isPlaying => true;
         public static string companyName => "DefaultCompany";
         public static string productName => "App";
-        public static string identifier => "com.app.client";
-        public static string version => "1.0";
-        public static string unityVersion => "2019.4.0f1";
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
 
         public static void OpenURL(string url) => Debug.Log("OpenURL " + url);
-        public static void Quit() => Environment.Exit(0);
     }
 
     public static class Screen
@@ -81,14 +62,7 @@ namespace UnityEngine
         static ScreenOrientation s_Orientation;
         public static int width { get { Load(); return s_W; } }
         public static int height { get { Load(); return s_H; } }
-        public static float dpi => 160f;
         public static ScreenOrientation orientation { get { Load(); return s_Orientation; } set { Load(); s_Orientation = value; } }
-        public static bool autorotateToPortrait { get; set; }
-        public static bool autorotateToPortraitUpsideDown { get; set; }
-        public static bool autorotateToLandscapeLeft { get; set; } = true;
-        public static bool autorotateToLandscapeRight { get; set; } = true;
-        public static int sleepTimeout { get; set; }
-        public static bool fullScreen { get; set; } = true;
     }
 
     public static class SystemInfo
@@ -104,9 +78,6 @@ namespace UnityEngine
         }
         public static string deviceName => Environment.MachineName;
         public static string operatingSystem => RuntimeInformation.OSDescription;
-        public static DeviceType deviceType => DeviceType.Handheld;
-        public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
-        public static int processorCount => Environment.ProcessorCount;
         public static string deviceUniqueIdentifier
         {
             get
@@ -143,45 +114,26 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue) =>
             Data.TryGetValue(key, out var v) && (v is long || v is int) ? Convert.ToInt32(v) : defaultValue;
         public static void SetInt(string key, int value) => Set(key, (long)value);
-        public static float GetFloat(string key) => GetFloat(key, 0f);
-        public static float GetFloat(string key, float defaultValue) =>
-            Data.TryGetValue(key, out var v) && v is double d ? (float)d : defaultValue;
-        public static void SetFloat(string key, float value) => Set(key, (double)value);
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) =>
             Data.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static void SetString(string key, string value) => Set(key, value);
-        public static bool HasKey(string key) => Data.ContainsKey(key);
-        public static void DeleteKey(string key) { if (Data.Remove(key)) Save(); }
-        public static void DeleteAll() { Data.Clear(); Save(); }
     }
 
     public static class Debug
     {
         static readonly object s_Lock = new object();
         static string Text(object m) => m == null ? "Null" : Convert.ToString(m, CultureInfo.InvariantCulture);
-        static void Write(TextWriter w, string s, LogType t)
-        {
-            lock (s_Lock) { w.WriteLine(s); w.Flush(); }
-            Application.RaiseLog(s, "", t);
-        }
-        public static void Log(object message) => Write(Console.Out, Text(message), LogType.Log);
+        static void Write(TextWriter w, string s) { lock (s_Lock) { w.WriteLine(s); w.Flush(); } }
+        public static void Log(object message) => Write(Console.Out, Text(message));
         public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-        public static void LogWarning(object message) => Write(Console.Out, Text(message), LogType.Warning);
+        public static void LogWarning(object message) => Write(Console.Out, Text(message));
         public static void LogWarning(object message, Object context) => LogWarning(message);
-        public static void LogError(object message) => Write(Console.Error, Text(message), LogType.Error);
+        public static void LogError(object message) => Write(Console.Error, Text(message));
         public static void LogError(object message, Object context) => LogError(message);
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
-        public static void LogException(Exception exception) => Write(Console.Error, exception.ToString(), LogType.Exception);
+        public static void LogException(Exception exception) => Write(Console.Error, exception.ToString());
         public static void LogException(Exception exception, Object context) => LogException(exception);
-        public static void Assert(bool condition) { if (!condition) Write(Console.Error, "Assertion failed", LogType.Assert); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(Console.Error, Text(message), LogType.Assert); }
         public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }
-        public static bool isDebugBuild => true;
     }
 }
 

@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Threading.Tasks;
 
 namespace UnityEngine
 {
@@ -16,7 +15,6 @@ namespace UnityEngine
         internal static readonly List<InvokeEntry> s_Invokes = new List<InvokeEntry>();
         static readonly List<Object> s_DestroyQueue = new List<Object>();
         static readonly List<KeyValuePair<Object, double>> s_TimedDestroy = new List<KeyValuePair<Object, double>>();
-        static readonly List<AsyncOperation> s_Watched = new List<AsyncOperation>();
         internal static bool s_BuildingAsset;
 
         public static int Count { get; private set; }
@@ -38,8 +36,8 @@ namespace UnityEngine
             if (c.m_Done) return false;
             switch (c.m_Wait)
             {
-                case AsyncOperation op: return !op.isDone;
-                case CustomYieldInstruction cy: return cy.keepWaiting;
+                // a finished one still counts until the next Step resumes the coroutine
+                case AsyncOperation _: case CustomYieldInstruction _: return true;
                 case Coroutine child: return Waiting(child);
                 default: return false;
             }
@@ -82,12 +80,6 @@ namespace UnityEngine
                 if (m == null || m.GetParameters().Length != 0) Debug.LogError("Trying to Invoke method: " + e.Owner.GetType().Name + "." + e.Method + " couldn't be called.");
                 else Messages.Invoke(m, e.Owner, null);
             }
-
-            foreach (var op in s_Watched.ToArray())
-                if (op.isDone) { s_Watched.Remove(op); op.FireCompleted(); }
-
-            foreach (var b in s_Behaviours.ToArray())
-                if (!b.m_Destroyed && b.m_EnabledState && b.m_Started) Messages.Call(b, "LateUpdate");
 
             foreach (var c in s_Coroutines.ToArray())
                 if (!c.m_Done && c.m_Wait is WaitForEndOfFrame) Advance(c);
@@ -158,7 +150,6 @@ namespace UnityEngine
 
         internal static void QueueDestroy(Object o) { if (!s_DestroyQueue.Contains(o)) s_DestroyQueue.Add(o); }
         internal static void DestroyAt(Object o, double t) => s_TimedDestroy.Add(new KeyValuePair<Object, double>(o, t));
-        internal static void WatchCompletion(AsyncOperation op) { if (!s_Watched.Contains(op)) s_Watched.Add(op); }
 
         internal sealed class InvokeEntry
         {
@@ -176,15 +167,9 @@ namespace UnityEngine
         static readonly Stopwatch s_Clock = Stopwatch.StartNew();
 
         public static float time => (float)s_Time;
-        public static float timeSinceLevelLoad => (float)s_Time;
-        public static float unscaledTime => (float)s_Time;
-        public static float deltaTime => (float)(FrameLength * timeScale);
-        public static float unscaledDeltaTime => (float)FrameLength;
-        public static float smoothDeltaTime => deltaTime;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float timeScale { get; set; } = 1f;
+        public static float deltaTime => (float)FrameLength;
         public static int frameCount => Frame.Count;
         public static float realtimeSinceStartup => (float)s_Clock.Elapsed.TotalSeconds;
-        internal static void Advance() => s_Time += FrameLength * timeScale;
+        internal static void Advance() => s_Time += FrameLength;
     }
 }

@@ -201,19 +201,6 @@ namespace UnityEngine
             if (!any && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool any = Broadcast(this, methodName, value);
-            if (!any && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-        }
-        static bool Broadcast(GameObject go, string m, object v)
-        {
-            bool any = Messages.Send(go, m, v);
-            foreach (var c in go.m_Transform.m_Children.ToArray()) any |= Broadcast(c.m_GameObject, m, v);
-            return any;
-        }
-
         // ---- finding ----
         public static GameObject Find(string name)
         {
@@ -228,21 +215,6 @@ namespace UnityEngine
             }
             return null;
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (var go in Frame.s_Objects)
-                if (!go.m_Destroyed && go.m_Tag == tag && go.activeInHierarchy) return go;
-            return null;
-        }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var l = new List<GameObject>();
-            foreach (var go in Frame.s_Objects)
-                if (!go.m_Destroyed && go.m_Tag == tag && go.activeInHierarchy) l.Add(go);
-            return l.ToArray();
-        }
-
         // ---- destruction: OnDisable, then OnDestroy, then gone (children with the parent) ----
         internal override void DestroyNow()
         {
@@ -307,9 +279,6 @@ namespace UnityEngine
         public void SendMessageUpwards(string methodName, object value) => m_GameObject.SendMessageUpwards(methodName, value);
         public void SendMessageUpwards(string methodName, SendMessageOptions options) => m_GameObject.SendMessageUpwards(methodName, options);
         public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) => m_GameObject.SendMessageUpwards(methodName, value, options);
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
-            m_GameObject.BroadcastMessage(methodName, value, options);
-
         // Destroying a component removes only it; a Transform cannot be removed.
         internal override void DestroyNow()
         {

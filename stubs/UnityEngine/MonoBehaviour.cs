@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         internal bool m_Awoken, m_Started, m_EnabledState, m_DestroyCalled;
         internal readonly List<Coroutine> m_Coroutines = new List<Coroutine>();
-        public bool useGUILayout { get; set; } = true;
 
         internal override void RefreshState()
         {
@@ -97,11 +96,7 @@ namespace UnityEngine
             Frame.AddInvoke(this, methodName, time, repeatRate);
         }
         public void CancelInvoke() => Frame.s_Invokes.RemoveAll(i => i.Owner == this);
-        public void CancelInvoke(string methodName) => Frame.s_Invokes.RemoveAll(i => i.Owner == this && i.Method == methodName);
-        public bool IsInvoking() => Frame.s_Invokes.Exists(i => i.Owner == this);
-        public bool IsInvoking(string methodName) => Frame.s_Invokes.Exists(i => i.Owner == this && i.Method == methodName);
 
-        public static void print(object message) => Debug.Log(message);
     }
 
     // Finds and calls message methods by name: private or public, declared on the class or inherited.
@@ -189,7 +184,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -199,38 +193,10 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => !m_Predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => m_Predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         internal bool m_IsDone = true;
         public virtual bool isDone => m_IsDone;
         public virtual float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        Action<AsyncOperation> m_Completed;
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (isDone) { value(this); return; }
-                m_Completed += value;
-                Frame.WatchCompletion(this);
-            }
-            remove => m_Completed -= value;
-        }
-        internal void FireCompleted() { var c = m_Completed; m_Completed = null; c?.Invoke(this); }
     }
 }

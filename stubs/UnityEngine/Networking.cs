@@ -35,7 +35,7 @@ namespace UnityEngine.Networking
         static readonly HttpClient s_Client = new HttpClient(new HttpClientHandler { UseProxy = true }) { Timeout = Timeout.InfiniteTimeSpan };
         // Sent requests not yet seen done keep the player stepping frames.
         static readonly List<UnityWebRequest> s_Sent = new List<UnityWebRequest>();
-        static UnityWebRequest() => Frame.PendingSources.Add(() => s_Sent.RemoveAll(r => r.isDone) >= 0 && s_Sent.Count > 0);
+        static UnityWebRequest() => Frame.PendingSources.Add(() => { s_Sent.RemoveAll(r => r.isDone); return s_Sent.Count > 0; });
 
         byte[] m_Body;
         string m_ContentType;

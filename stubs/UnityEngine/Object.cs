@@ -6,7 +6,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, DontSave = 52, HideAndDontSave = 61 }
 
     public class Object
     {
@@ -16,8 +15,6 @@ namespace UnityEngine
         readonly int m_Id = ++s_NextId;
 
         public virtual string name { get => m_Name ?? ""; set => m_Name = value; }
-        public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => m_Id;
         public override string ToString() => name + " (" + GetType().FullName + ")";
         public override bool Equals(object other) => other is Object o ? this == o : other == null && m_Destroyed;
         public override int GetHashCode() => m_Id;
@@ -46,7 +43,6 @@ namespace UnityEngine
             if (IsNull(obj)) return;
             obj.DestroyNow();
         }
-        public static void DontDestroyOnLoad(Object target) { }
 
         internal virtual void DestroyNow() { m_Destroyed = true; }
 
@@ -100,24 +96,6 @@ namespace UnityEngine
             return original is GameObject ? copy : map[original];
         }
 
-        // ---- finding ----
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            foreach (var go in Frame.s_Objects)
-                if (!go.m_Destroyed && go.activeInHierarchy)
-                    foreach (var c in go.m_Components)
-                        if (c is T t) return t;
-            return null;
-        }
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            var list = new List<T>();
-            foreach (var go in Frame.s_Objects)
-                if (!go.m_Destroyed && go.activeInHierarchy)
-                    foreach (var c in go.m_Components)
-                        if (c is T t) list.Add(t);
-            return list.ToArray();
-        }
     }
 
     // Deep copy of a GameObject tree as Instantiate does it.

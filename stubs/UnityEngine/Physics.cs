@@ -6,9 +6,6 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum RenderingPath { UsePlayerSettings = -1, VertexLit = 0, Forward = 1, DeferredLighting = 2, DeferredShading = 3 }
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Color = 2, Depth = 3, Nothing = 4 }
-    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
-
     public sealed class Camera : Behaviour
     {
         static readonly List<Camera> s_All = new List<Camera>();
@@ -17,23 +14,14 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
         public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
-        public int eventMask { get; set; } = -1;
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public Color backgroundColor { get; set; } = new Color(0.192f, 0.302f, 0.475f, 0f);
         public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
         public RenderTexture targetTexture { get; set; }
-        public bool allowHDR { get; set; }
-        public bool allowMSAA { get; set; }
 
         public float aspect { get => m_Aspect > 0 ? m_Aspect : (float)pixelWidth / pixelHeight; set => m_Aspect = value; }
-        public void ResetAspect() => m_Aspect = -1;
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
-        public Rect pixelRect => new Rect(0, 0, pixelWidth, pixelHeight);
 
         internal override void OnAdded() { if (!gameObject.m_IsAsset) s_All.Add(this); }
         internal override void OnRemoved() => s_All.Remove(this);
@@ -43,7 +31,6 @@ namespace UnityEngine
         {
             get { foreach (var c in s_All) if (c.Live && c.gameObject.CompareTag("MainCamera")) return c; return null; }
         }
-        public static Camera current => null;
         public static Camera[] allCameras
         {
             get
@@ -53,7 +40,6 @@ namespace UnityEngine
                 return l.ToArray();
             }
         }
-        public static int allCamerasCount => allCameras.Length;
 
         // The renderer is not rebuilt: nothing is drawn.
         public void Render() { }
@@ -64,81 +50,43 @@ namespace UnityEngine
         {
             float nx = 2f * pos.x / pixelWidth - 1f, ny = 2f * pos.y / pixelHeight - 1f;
             Quaternion r = transform.rotation;
-            if (orthographic)
-            {
-                var o = new Vector3(nx * orthographicSize * aspect, ny * orthographicSize, nearClipPlane);
-                return new Ray(transform.position + r * o, r * Vector3.forward);
-            }
             var d = new Vector3(nx * TanHalf * aspect, ny * TanHalf, 1f);
             return new Ray(transform.position + r * (d * nearClipPlane), r * d);
         }
-        public Ray ViewportPointToRay(Vector3 p) => ScreenPointToRay(new Vector3(p.x * pixelWidth, p.y * pixelHeight, p.z));
 
         public Vector3 WorldToScreenPoint(Vector3 p)
         {
             Vector3 l = Quaternion.Inverse(transform.rotation) * (p - transform.position);
-            float sx, sy;
-            if (orthographic) { sx = l.x / (orthographicSize * aspect); sy = l.y / orthographicSize; }
-            else { sx = l.x / (l.z * TanHalf * aspect); sy = l.y / (l.z * TanHalf); }
+            float sx = l.x / (l.z * TanHalf * aspect), sy = l.y / (l.z * TanHalf);
             return new Vector3((sx + 1f) * 0.5f * pixelWidth, (sy + 1f) * 0.5f * pixelHeight, l.z);
         }
-        public Vector3 WorldToViewportPoint(Vector3 p)
-        {
-            Vector3 s = WorldToScreenPoint(p);
-            return new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z);
-        }
-        public Vector3 ScreenToWorldPoint(Vector3 pos)
-        {
-            float nx = 2f * pos.x / pixelWidth - 1f, ny = 2f * pos.y / pixelHeight - 1f;
-            Vector3 l = orthographic
-                ? new Vector3(nx * orthographicSize * aspect, ny * orthographicSize, pos.z)
-                : new Vector3(nx * TanHalf * aspect * pos.z, ny * TanHalf * pos.z, pos.z);
-            return transform.position + transform.rotation * l;
-        }
-        public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z);
-        public Vector3 ViewportToScreenPoint(Vector3 p) => new Vector3(p.x * pixelWidth, p.y * pixelHeight, p.z);
     }
 
     public static class Physics
     {
-        public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
-        public static bool queriesHitBackfaces { get; set; }
-        public static bool queriesHitTriggers { get; set; } = true;
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo) => Raycast(ray, out hitInfo, Mathf.Infinity, DefaultRaycastLayers);
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Raycast(ray, out hitInfo, maxDistance, DefaultRaycastLayers);
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
-            var hits = Cast(ray, maxDistance, layerMask, queryTriggerInteraction);
+            var hits = Cast(ray, maxDistance, layerMask);
             hitInfo = hits.Count > 0 ? hits[0] : default;
             return hits.Count > 0;
         }
-        public static bool Raycast(Ray ray) => Raycast(ray, out _, Mathf.Infinity, DefaultRaycastLayers);
-        public static bool Raycast(Ray ray, float maxDistance, int layerMask = DefaultRaycastLayers) => Raycast(ray, out _, maxDistance, layerMask);
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
-            Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
-            Raycast(new Ray(origin, direction), out _, maxDistance, layerMask);
 
         // One hit per collider (its nearest), nearest first.
-        public static RaycastHit[] RaycastAll(Ray ray) => Cast(ray, Mathf.Infinity, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal).ToArray();
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) => Cast(ray, maxDistance, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal).ToArray();
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => Cast(ray, maxDistance, layerMask, queryTriggerInteraction).ToArray();
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
-            RaycastAll(new Ray(origin, direction), maxDistance, layerMask);
+        public static RaycastHit[] RaycastAll(Ray ray) => Cast(ray, Mathf.Infinity, DefaultRaycastLayers).ToArray();
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) => Cast(ray, maxDistance, DefaultRaycastLayers).ToArray();
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask) => Cast(ray, maxDistance, layerMask).ToArray();
 
-        static List<RaycastHit> Cast(Ray ray, float maxDistance, int layerMask, QueryTriggerInteraction q)
+        static List<RaycastHit> Cast(Ray ray, float maxDistance, int layerMask)
         {
-            bool triggers = q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
             var hits = new List<RaycastHit>();
             foreach (var c in Collider.s_All.ToArray())
             {
                 if (c.m_Destroyed || !c.enabled || c.gameObject.m_IsAsset || !c.gameObject.activeInHierarchy) continue;
-                if ((layerMask & (1 << c.gameObject.layer)) == 0 || (c.isTrigger && !triggers)) continue;
+                if ((layerMask & (1 << c.gameObject.layer)) == 0) continue;
                 if (c.Cast(ray, maxDistance, out var h)) hits.Add(h);
             }
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
@@ -150,7 +98,6 @@ namespace UnityEngine
     {
         internal static readonly List<Collider> s_All = new List<Collider>();
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
         internal override void OnAdded() => s_All.Add(this);
         internal override void OnRemoved() => s_All.Remove(this);
 
@@ -160,7 +107,6 @@ namespace UnityEngine
             return enabled && Cast(ray, maxDistance, out hitInfo);
         }
         internal virtual bool Cast(Ray ray, float maxDistance, out RaycastHit hit) { hit = default; return false; }
-        public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
     }
 
     public class MeshCollider : Collider
@@ -168,9 +114,7 @@ namespace UnityEngine
         Mesh m_Mesh;
         Vector3[] m_Vertices = new Vector3[0];
         int[] m_Triangles = new int[0];
-        Vector2[] m_UV = new Vector2[0];
 
-        public bool convex { get; set; }
         // The shape is taken from the mesh when it is assigned (or when the collider is added next to a MeshFilter).
         public Mesh sharedMesh
         {
@@ -180,7 +124,6 @@ namespace UnityEngine
                 m_Mesh = value;
                 m_Vertices = value == null ? new Vector3[0] : value.vertices;
                 m_Triangles = value == null ? new int[0] : value.triangles;
-                m_UV = value == null ? new Vector2[0] : value.uv;
             }
         }
         internal override void OnAdded()
@@ -190,17 +133,6 @@ namespace UnityEngine
             if (mf != null && mf.sharedMesh != null) sharedMesh = mf.sharedMesh;
         }
 
-        public override Bounds bounds
-        {
-            get
-            {
-                if (m_Vertices.Length == 0) return base.bounds;
-                var b = new Bounds(transform.TransformPoint(m_Vertices[0]), Vector3.zero);
-                foreach (var v in m_Vertices) b.Encapsulate(transform.TransformPoint(v));
-                return b;
-            }
-        }
-
         internal override bool Cast(Ray ray, float maxDistance, out RaycastHit hit)
         {
             hit = default;
@@ -208,7 +140,6 @@ namespace UnityEngine
             var w = new Vector3[m_Vertices.Length];
             for (int i = 0; i < w.Length; i++) w[i] = transform.TransformPoint(m_Vertices[i]);
             Vector3 o = ray.origin, d = ray.direction;
-            bool back = Physics.queriesHitBackfaces;
             float best = maxDistance;
             bool found = false;
             for (int i = 0; i + 2 < m_Triangles.Length; i += 3)
@@ -218,7 +149,7 @@ namespace UnityEngine
                 Vector3 p = Vector3.Cross(d, e2);
                 float det = Vector3.Dot(e1, p);
                 // det > 0 means the ray meets the front face (Unity winds front faces clockwise)
-                if (back ? Math.Abs(det) < 1e-9f : det < 1e-9f) continue;
+                if (det < 1e-9f) continue;
                 float inv = 1f / det;
                 Vector3 s = o - v0;
                 float u = Vector3.Dot(s, p) * inv;
@@ -234,13 +165,6 @@ namespace UnityEngine
                 hit.m_Distance = t;
                 hit.m_Point = o + d * t;
                 hit.m_Normal = Vector3.Cross(e1, e2).normalized;
-                hit.m_Triangle = i / 3;
-                hit.m_Bary = new Vector3(1 - u - v, u, v);
-                if (m_UV.Length == m_Vertices.Length)
-                {
-                    Vector2 a = m_UV[m_Triangles[i]], b = m_UV[m_Triangles[i + 1]], c = m_UV[m_Triangles[i + 2]];
-                    hit.m_UV = a * (1 - u - v) + b * u + c * v;
-                }
             }
             return found;
         }

@@ -96,17 +96,7 @@ namespace UnityEngine
             }
         }
 
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
-        public static ResourceRequest LoadAsync(string path, Type type) => new ResourceRequest(Load(path, type));
-        public static void UnloadAsset(Object assetToUnload) { }
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
-    }
-
-    public class ResourceRequest : AsyncOperation
-    {
-        readonly Object m_Asset;
-        internal ResourceRequest(Object asset) { m_Asset = asset; }
-        public Object asset => m_Asset;
     }
 
     public class AssetBundle : Object
@@ -143,11 +133,8 @@ namespace UnityEngine
                     || string.Equals(Path.GetFileNameWithoutExtension(p.Name), n, StringComparison.OrdinalIgnoreCase)) return p.Name;
             return null;
         }
-        public string[] GetAllAssetNames() => m_Json.Properties().Select(p => p.Name).ToArray();
-        public bool Contains(string n) => Key(n) != null;
 
         public T LoadAsset<T>(string n) where T : Object => LoadAsset(n, typeof(T)) as T;
-        public Object LoadAsset(string n) => LoadAsset(n, typeof(Object));
         public Object LoadAsset(string n, Type type)
         {
             if (m_Destroyed) return null;
@@ -159,7 +146,6 @@ namespace UnityEngine
             return type.IsInstanceOfType(o) ? o : null;
         }
         public AssetBundleRequest LoadAssetAsync<T>(string n) where T : Object => new AssetBundleRequest(LoadAsset(n, typeof(T)));
-        public AssetBundleRequest LoadAssetAsync(string n) => new AssetBundleRequest(LoadAsset(n));
         public AssetBundleRequest LoadAssetAsync(string n, Type type) => new AssetBundleRequest(LoadAsset(n, type));
 
         // Instances made from the bundle's assets stay; with true the loaded assets go too.
@@ -179,10 +165,11 @@ namespace UnityEngine
         public AssetBundle assetBundle => m_Bundle;
     }
 
-    public class AssetBundleRequest : ResourceRequest
+    public class AssetBundleRequest : AsyncOperation
     {
-        internal AssetBundleRequest(Object asset) : base(asset) { }
-        public Object[] allAssets => asset == null ? new Object[0] : new[] { asset };
+        readonly Object m_Asset;
+        internal AssetBundleRequest(Object asset) { m_Asset = asset; }
+        public Object asset => m_Asset;
     }
 
     // Builds a prefab asset from a view object (the format is in the project's design notes).

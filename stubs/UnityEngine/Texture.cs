@@ -10,17 +10,12 @@ namespace UnityEngine
 {
     public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, BGRA32 = 14, ETC_RGB4 = 34, ETC2_RGBA8 = 47 }
     public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7 }
 
     public class Texture : Object
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public int anisoLevel { get; set; } = 1;
-        public virtual bool isReadable => false;
     }
 
     public sealed class Texture2D : Texture
@@ -35,7 +30,6 @@ namespace UnityEngine
             m_Format = textureFormat;
             Alloc(width, height);
         }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain) { }
 
         void Alloc(int w, int h)
         {
@@ -47,12 +41,6 @@ namespace UnityEngine
 
         public override int width { get => m_W; set { } }
         public override int height { get => m_H; set { } }
-        public TextureFormat format => m_Format;
-        public override bool isReadable => true;
-        public int mipmapCount => 1;
-        public static Texture2D whiteTexture { get { var t = new Texture2D(4, 4); t.Fill(255); return t; } }
-        public static Texture2D blackTexture { get { var t = new Texture2D(4, 4); t.Fill(0); return t; } }
-        void Fill(byte v) { for (int i = 0; i < m_Px.Length; i++) m_Px[i] = (i & 3) == 3 ? (byte)255 : v; }
 
         static byte B(float f) => (byte)Math.Round(Mathf.Clamp01(f) * 255f);
 
@@ -95,14 +83,6 @@ namespace UnityEngine
             return Color.Lerp(a, b, fy);
         }
 
-        public Color[] GetPixels() => GetPixels(0, 0, m_W, m_H);
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            var r = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++) r[j * blockWidth + i] = At(x + i, y + j);
-            return r;
-        }
         public void SetPixels(Color[] colors) => SetPixels(0, 0, m_W, m_H, colors);
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {
@@ -111,27 +91,9 @@ namespace UnityEngine
             for (int j = 0; j < blockHeight; j++)
                 for (int i = 0; i < blockWidth; i++) Put(x + i, y + j, colors[j * blockWidth + i]);
         }
-        public Color32[] GetPixels32()
-        {
-            var r = new Color32[m_W * m_H];
-            for (int i = 0; i < r.Length; i++) r[i] = new Color32(m_Px[i * 4], m_Px[i * 4 + 1], m_Px[i * 4 + 2], m_Px[i * 4 + 3]);
-            return r;
-        }
-        public void SetPixels32(Color32[] colors)
-        {
-            for (int i = 0; i < colors.Length && i < m_W * m_H; i++)
-            {
-                m_Px[i * 4] = colors[i].r; m_Px[i * 4 + 1] = colors[i].g; m_Px[i * 4 + 2] = colors[i].b;
-                m_Px[i * 4 + 3] = HasAlpha ? colors[i].a : (byte)255;
-            }
-        }
-        public byte[] GetRawTextureData() => (byte[])m_Px.Clone();
-
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-        public bool Resize(int width, int height) { Alloc(width, height); return true; }
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) { m_Format = format; Alloc(width, height); return true; }
 
         // The renderer is not rebuilt, so what is read back is blank (opaque black).
         public void ReadPixels(Rect source, int destX, int destY) => ReadPixels(source, destX, destY, true);
@@ -199,24 +161,11 @@ namespace UnityEngine
         internal override void DestroyNow() { base.DestroyNow(); m_Px = new byte[4]; m_W = m_H = 1; }
     }
 
-    // Extension form of the same calls (UnityEngine.ImageConversion).
-    public static class ImageConversion
-    {
-        public static bool LoadImage(Texture2D tex, byte[] data) => tex.LoadImage(data);
-        public static bool LoadImage(Texture2D tex, byte[] data, bool markNonReadable) => tex.LoadImage(data, markNonReadable);
-        public static byte[] EncodeToPNG(Texture2D tex) => tex.EncodeToPNG();
-        public static byte[] EncodeToJPG(Texture2D tex) => tex.EncodeToJPG();
-        public static byte[] EncodeToJPG(Texture2D tex, int quality) => tex.EncodeToJPG(quality);
-    }
-
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect => rect;
         public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
-        public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
         Sprite() { }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
@@ -224,7 +173,7 @@ namespace UnityEngine
         {
             if (texture == null) throw new ArgumentException("Texture must not be null");
             // pivot is normalised in the call, in pixels on the sprite (as Unity reports it)
-            return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture.name };
+            return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), name = texture.name };
         }
     }
 
@@ -232,23 +181,14 @@ namespace UnityEngine
     {
         public static RenderTexture active { get; set; }
         public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
-        public int antiAliasing { get; set; } = 1;
-        bool m_Created;
 
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
-        public bool Create() { m_Created = true; return true; }
-        public bool IsCreated() => m_Created;
-        public void Release() { m_Created = false; }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) => new RenderTexture(width, height, depthBuffer);
-        public static void ReleaseTemporary(RenderTexture temp) { }
+        public void Release() { }
     }
 
     public class TextAsset : Object
     {
         readonly byte[] m_Bytes;
-        public TextAsset() : this("") { }
         public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
         internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
         public string text
@@ -260,7 +200,5 @@ namespace UnityEngine
                 return Encoding.UTF8.GetString(b, skip, b.Length - skip);
             }
         }
-        public byte[] bytes => (byte[])m_Bytes.Clone();
-        public override string ToString() => text;
     }
 }
