@@ -69,6 +69,8 @@ namespace UnityEngine
 
             foreach (var c in s_Coroutines.ToArray())
                 if (!c.m_Done && Ready(c)) Advance(c);
+            foreach (var b in s_Behaviours.ToArray())
+                if (!b.m_Destroyed && b.m_EnabledState && b.m_Started) Messages.Call(b, "LateUpdate");
 
             foreach (var e in s_Invokes.ToArray())
             {

@@ -299,7 +299,8 @@ namespace UnityEngine
             get => m_Enabled;
             set { if (m_Enabled == value) return; m_Enabled = value; RefreshState(); }
         }
-        public bool isActiveAndEnabled => m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy;
+        // as in Unity, a behaviour counts as active and enabled only once its OnEnable has come
+        public bool isActiveAndEnabled => this is MonoBehaviour b ? b.m_EnabledState : m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy;
         internal virtual void RefreshState() { }
         internal virtual void BeforeDestroy() { }
     }
