@@ -36,9 +36,10 @@ public sealed class AppRun : IDisposable
         if (withServer) StartServer();
     }
 
-    public void StartServer()
+    /// <summary>Starts the back end replacement, serving tests/data/content or the given folder.</summary>
+    public void StartServer(string content = null)
     {
-        server = Launch("Server.dll", "--port " + Port + " --content \"" + Path.Combine(Bin, "data", "content") + "\" --data \"" + Path.Combine(Root, "server") + "\"", new Dictionary<string, string>());
+        server = Launch("Server.dll", "--port " + Port + " --content \"" + (content ?? Path.Combine(Bin, "data", "content")) + "\" --data \"" + Path.Combine(Root, "server") + "\"", new Dictionary<string, string>());
         server.OutputDataReceived += (s, e) => { if (e.Data != null) lock (serverOut) serverOut.AppendLine(e.Data); };
         server.BeginOutputReadLine();
         WaitServer("Listening on port");
