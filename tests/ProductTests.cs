@@ -1,0 +1,131 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+public class ProductTests
+{
+    static readonly string Content = Path.Combine(AppContext.BaseDirectory, "data", "content");
+
+    internal static void Guest(AppRun run, string tab = "click BtnProducts")
+    {
+        run.Start();
+        run.Do("click BtnExpressTry", tab);
+    }
+
+    static void DownloadPack(AppRun run)
+    {
+        Guest(run);
+        run.Do("click SliceToggle(Clone)#2", "click BtnDownload#1", "wait 1");
+        Assert.Contains("Text: 基础瓷砖(已下载)", run.Screen);
+        run.Do("click SliceToggle(Clone)#1", "click BtnView");
+    }
+
+    // Online packs: guest rules, the download in the Downloading tab, cut by quitting and resumed on the next start.
+    [Fact]
+    public void DownloadsAPackAndResumesItAfterAQuit()
+    {
+        using (var run = new AppRun(false))
+        {
+            string web = Path.Combine(run.Root, "content");
+            foreach (string f in Directory.GetFiles(Content, "*", SearchOption.AllDirectories))
+            {
+                string to = Path.Combine(web, Path.GetRelativePath(Content, f));
+                Directory.CreateDirectory(Path.GetDirectoryName(to));
+                File.Copy(f, to);
+            }
+            string img = Path.Combine(web, "res/product/1/i/101.jpg");
+            File.Delete(img);
+            Process.Start("mkfifo", "\"" + img + "\"").WaitForExit();
+            run.StartServer(web);
+            Guest(run);
+            run.Do("click SliceToggle(Clone)#2");
+            Assert.Matches(@"Text: 基础瓷砖\n\s*\[Button\] BtnDownload", run.Screen);
+            Assert.Matches(@"Text: 花片精选\\n\(正式用户可下载\)\n\s*\[Button-\] BtnDownload", run.Screen);
+            run.Do("click BtnDownload#1");
+            Assert.Contains("Text: 基础瓷砖(下载中)", run.Screen);
+            run.Do("click BtnDownloading");
+            Assert.Matches(@"Text: 下载产品库\(基础瓷砖 2/2\)\n\s*Text: 0%", run.Screen);
+            Assert.DoesNotContain("没有下载任务", run.Screen);
+            run.Quit();
+            File.Delete(img);
+            File.Copy(Path.Combine(Content, "res/product/1/i/101.jpg"), img);
+            Guest(run);
+            Assert.Single(Regex.Matches(run.ServerLog, "/i/100.jpg 200"));
+            Assert.Equal(2, Regex.Matches(run.ServerLog, "/t/101.jpg 200").Count);
+            Assert.Equal(File.ReadAllBytes(img), File.ReadAllBytes(Path.Combine(run.PersistentPath, "res/product/1/i/101.jpg")));
+            run.Do("click BtnView", "click SortToggle(Clone)#2");
+            Assert.Contains("Text: 蓝色墙砖", run.Screen);
+            run.Do("click SliceToggle(Clone)#2");
+            Assert.Contains("Text: 基础瓷砖(已下载)", run.Screen);
+        }
+    }
+
+    // Local packs: browsed by category (only that category's products), then deleted and offered for download again.
+    [Fact]
+    public void BrowsesALocalPackByCategoryAndDeletesIt()
+    {
+        using (var run = new AppRun())
+        {
+            DownloadPack(run);
+            Assert.Contains("[Toggle on] SortToggle(Clone)\n                      Text: 地砖", run.Screen);
+            Assert.Contains("Text: 米色地砖", run.Screen);
+            Assert.DoesNotContain("Text: 蓝色墙砖", run.Screen);
+            run.Do("click SortToggle(Clone)#2");
+            Assert.Contains("Text: 蓝色墙砖", run.Screen);
+            Assert.DoesNotContain("Text: 米色地砖", run.Screen);
+            run.Do("click BtnBack", "click BtnMenu", "click BtnDelete");
+            Assert.DoesNotContain("Text: 基础瓷砖", run.Screen);
+            run.Do("click SliceToggle(Clone)#2");
+            Assert.Matches(@"Text: 基础瓷砖\n\s*\[Button\] BtnDownload", run.Screen);
+        }
+    }
+
+    // Product inspector: image, name with its category, brand, size and intro; closed and opened again for another product.
+    [Fact]
+    public void InspectsAProduct()
+    {
+        using (var run = new AppRun())
+        {
+            DownloadPack(run);
+            run.Do("click SortToggle(Clone)#2", "click Btn");
+            Assert.Contains("[Image] PDImage 16x8", run.Screen);
+            Assert.Contains("Text: 蓝色墙砖（墙砖）\n      Text: 示例陶瓷\n      Text: 300×600(mm×mm)300x600 釉面墙砖", run.Screen);
+            run.Do("click BtnBack");
+            Assert.DoesNotContain("PDImage", run.Screen);
+            run.Do("click SortToggle(Clone)#1", "click Btn");
+            Assert.Contains("Text: 米色地砖（地砖）", run.Screen);
+            Assert.Contains("Text: 600×600(mm×mm)600x600 哑光地砖", run.Screen);
+        }
+    }
+
+    // Personal products: a gallery picture made a product, kept across a restart, inspected, then deleted for good.
+    [Fact]
+    public void AddsInspectsAndDeletesAPersonalProduct()
+    {
+        using (var run = new AppRun())
+        {
+            Guest(run);
+            run.Do("click SliceToggle(Clone)#3");
+            Assert.Contains("Text: 还没有个人产品", run.Screen);
+            run.Do("click BtnAdd", "pick " + Path.Combine(Content, "res/product/1/i/101.jpg"), "wait 1");
+            Assert.Contains("[Input] WidthField: 16\n      [Input] HeightField: 8", run.Screen);
+            run.Do("type NameField 我的砖", "type WidthField 300", "type IntroField 仿古", "click BtnOK");
+            Assert.Contains("Text: 我的砖", run.Screen);
+            Assert.DoesNotContain("还没有个人产品", run.Screen);
+            Assert.Equal(2, Directory.GetFiles(Path.Combine(run.PersistentPath, "personal_pd")).Length);
+            run.Quit();
+            Guest(run);
+            run.Do("click SliceToggle(Clone)#3", "click Btn");
+            Assert.Contains("[Image] PDImage 16x8", run.Screen);
+            Assert.Contains("Text: 我的砖\n      Text: 300×8(mm×mm)仿古", run.Screen);
+            run.Do("click BtnBack", "click BtnMenu", "click BtnDelete");
+            Assert.Contains("Text: 还没有个人产品", run.Screen);
+            run.Quit();
+            Guest(run);
+            run.Do("click SliceToggle(Clone)#3");
+            Assert.Contains("Text: 还没有个人产品", run.Screen);
+        }
+    }
+}

@@ -1,0 +1,61 @@
+using System.IO;
+using Xunit;
+
+public class TemplateTests
+{
+    static void DownloadTemplate(AppRun run)
+    {
+        ProductTests.Guest(run, "click SliceToggle(Clone)#3");
+        run.Do("click BtnDownload#1", "wait 1");
+        Assert.Contains("Text: 现代客厅(已下载)", run.Screen);
+    }
+
+    // Online templates: only Android ones, guest rule, filtered by class, then downloaded into the local list.
+    [Fact]
+    public void FiltersAndDownloadsOnlineTemplates()
+    {
+        using (var run = new AppRun())
+        {
+            ProductTests.Guest(run, "click SliceToggle(Clone)#3");
+            Assert.Matches(@"Text: 现代客厅\n\s*\[Button\] BtnDownload", run.Screen);
+            Assert.Matches(@"Text: 古典卧室\\n\(正式用户可下载\)\n\s*\[Button-\] BtnDownload", run.Screen);
+            Assert.DoesNotContain("Text: 仅限iOS", run.Screen);
+            run.Do("select MyDropdown(Clone)#1 2");
+            Assert.DoesNotContain("Text: 现代客厅", run.Screen);
+            Assert.Contains("Text: 古典卧室", run.Screen);
+            run.Do("select MyDropdown(Clone)#1 0", "select MyDropdown(Clone)#2 1");
+            Assert.Contains("[Dropdown] MyDropdown(Clone): 客厅", run.Screen);
+            Assert.DoesNotContain("Text: 古典卧室", run.Screen);
+            run.Do("click BtnDownload");
+            Assert.Contains("Text: 现代客厅(下载中)", run.Screen);
+            run.Do("wait 1");
+            Assert.Matches(@"Text: 现代客厅\(已下载\)\n\s*\[Button-\] BtnDownload", run.Screen);
+            Assert.True(File.Exists(Path.Combine(run.PersistentPath, "res/scene/1/model.android")));
+            run.Do("click SliceToggle(Clone)#1");
+            Assert.Matches(@"\[Button\] BtnLoad\n\s*\[Image\] Thumb 8x6\n\s*Text: 现代客厅", run.Screen);
+        }
+    }
+
+    // Local templates: filtered by every class at once, then deleted and offered for download again.
+    [Fact]
+    public void FiltersAndDeletesLocalTemplates()
+    {
+        using (var run = new AppRun())
+        {
+            DownloadTemplate(run);
+            run.Do("click SliceToggle(Clone)#1", "select MyDropdown(Clone)#1 2");
+            Assert.DoesNotContain("Text: 现代客厅", run.Screen);
+            Assert.Contains("Text: 还没有下载模版", run.Screen);
+            run.Do("select MyDropdown(Clone)#1 1", "select MyDropdown(Clone)#3 2");
+            Assert.DoesNotContain("Text: 现代客厅", run.Screen);
+            run.Do("select MyDropdown(Clone)#3 1");
+            Assert.Contains("Text: 现代客厅", run.Screen);
+            Assert.DoesNotContain("还没有下载模版", run.Screen);
+            run.Do("click BtnMenu", "click BtnDelete");
+            Assert.DoesNotContain("Text: 现代客厅", run.Screen);
+            Assert.Contains("Text: 还没有下载模版", run.Screen);
+            run.Do("click SliceToggle(Clone)#3");
+            Assert.Matches(@"Text: 现代客厅\n\s*\[Button\] BtnDownload", run.Screen);
+        }
+    }
+}
