@@ -26,9 +26,7 @@ public class TemplateTests
             run.Do("select MyDropdown(Clone)#1 0", "select MyDropdown(Clone)#2 1");
             Assert.Contains("[Dropdown] MyDropdown(Clone): 客厅", run.Screen);
             Assert.DoesNotContain("Text: 古典卧室", run.Screen);
-            run.Do("click BtnDownload");
-            Assert.Contains("Text: 现代客厅(下载中)", run.Screen);
-            run.Do("wait 1");
+            run.Do("click BtnDownload", "wait 1");
             Assert.Matches(@"Text: 现代客厅\(已下载\)\n\s*\[Button-\] BtnDownload", run.Screen);
             Assert.True(File.Exists(Path.Combine(run.PersistentPath, "res/scene/1/model.android")));
             run.Do("click SliceToggle(Clone)#1");

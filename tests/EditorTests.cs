@@ -1,0 +1,97 @@
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+public class EditorTests
+{
+    internal static void OpenEditor(AppRun run)
+    {
+        AccountTests.SignUpAndLogIn(run);
+        run.Do("click BtnProducts", "click SliceToggle(Clone)#2", "click BtnDownload#1", "wait 1",
+            "click BtnScenes", "click SliceToggle(Clone)#3", "click BtnDownload#1", "wait 1", "click SliceToggle(Clone)#1", "click BtnLoad");
+        Assert.Contains("[Toggle on] BtnUseTexture", run.Screen);
+        Assert.Contains("Wall texture none", run.Screen);
+    }
+
+    static void Has(AppRun run, string wall, string floor)
+    {
+        Assert.Contains("Wall texture " + wall, run.Screen);
+        Assert.Contains("Floor texture " + floor, run.Screen);
+        Assert.DoesNotContain("Exception", run.Screen);
+    }
+
+    // Textures: by tap, to the whole group, by dragging the thumbnail, undone, then turned and moved.
+    [Fact]
+    public void PaintsSurfacesAndUndoes()
+    {
+        using (var run = new AppRun())
+        {
+            OpenEditor(run);
+            run.Do("click BtnUse", "tapobj Floor");
+            Has(run, "none", "8x8");
+            run.Do("click SortToggle(Clone)#2", "click TogUseInGroup", "click BtnUse", "tapobj Floor");
+            Has(run, "16x8", "16x8");
+            run.Do("click BtnUndo");
+            Has(run, "16x8", "8x8");
+            run.Do("click TogUseInGroup", "click SortToggle(Clone)#1", "drag BtnUse -600 -250");
+            Has(run, "8x8", "8x8");
+            run.Do("click BtnUndo");
+            Has(run, "16x8", "8x8");
+            run.Do("click BtnRotateTexture", "tapobj Wall");
+            Has(run, "16x8", "8x8");
+            run.Do("click BtnMoveTexture", "drag Wall 80 40");
+            Has(run, "16x8", "8x8");
+        }
+    }
+
+    // Pieces: placed on the wall, resized, stacked over another, raised, deleted; a tap picks the top one.
+    [Fact]
+    public void PlacesResizesRestacksAndDeletesPieces()
+    {
+        using (var run = new AppRun())
+        {
+            OpenEditor(run);
+            run.Do("click BtnUsePiece", "tapobj Wall");
+            Assert.Contains("[Input] FieldW: 600", run.Screen);
+            Assert.Contains("[Input] FieldH: 600", run.Screen);
+            run.Do("type FieldW 300");
+            Assert.Contains("[Slider] SliderW: 300", run.Screen);
+            run.Do("tap 1010 596");
+            Assert.Equal(2, Regex.Matches(run.Screen, "Piece1\\(Clone\\) texture").Count);
+            Assert.Contains("[Input] FieldW: 600", run.Do("tap 970 596"));
+            Assert.Contains("[Input] FieldW: 300", run.Do("tap 940 596"));
+            run.Do("click BtnUp");
+            Assert.Contains("[Input] FieldW: 300", run.Do("tap 970 596"));
+            run.Do("click BtnDelete");
+            Assert.Single(Regex.Matches(run.Screen, "Piece1\\(Clone\\) texture"));
+            Assert.Contains("[Input] FieldW: 600", run.Do("tap 970 596"));
+        }
+    }
+
+    // Processing: a product turned and laid out as a mirrored pattern, saved and selected for painting.
+    [Fact]
+    public void ProcessesAMirroredPattern()
+    {
+        using (var run = new AppRun())
+        {
+            OpenEditor(run);
+            run.Do("click BtnProcess");
+            Assert.Contains("[Button-] BtnSave", run.Screen);
+            run.WaitServer("GET app.example/web/res/mask/2/crack.png 200");
+            run.Do("click BtnClose", "click SortToggle(Clone)#2", "click BtnUse");
+            Assert.Contains("[Image] ProductImg 16x8", run.Screen);
+            Assert.Contains("[Image] PreviewImg 8x8", run.Screen);
+            run.Do("click BtnRotateCW90");
+            Assert.Contains("[Image] ProductImg 8x16", run.Screen);
+            Assert.Contains("[Image] PreviewImg 4x16", run.Screen);
+            Assert.Contains("[Image] PreviewImg 8x8", run.Do("click TogHoriMirror"));
+            Assert.Contains("[Image] PreviewImg 6x12", run.Do("click TogCrossMirror"));
+            run.Do("click BtnSave");
+            Assert.DoesNotContain("ProductImg", run.Screen);
+            Assert.Contains("[Image] Thumb 75x150", run.Screen);
+            Assert.Equal(2, Directory.GetFiles(Path.Combine(run.PersistentPath, "product_mirror")).Length);
+            run.Do("tapobj Wall");
+            Has(run, "6x12", "none");
+        }
+    }
+}
