@@ -40,8 +40,11 @@ public sealed class AppRun : IDisposable
     public void StartServer(string content = null)
     {
         server = Launch("Server.dll", "--port " + Port + " --content \"" + (content ?? Path.Combine(Bin, "data", "content")) + "\" --data \"" + Path.Combine(Root, "server") + "\"", new Dictionary<string, string>());
-        server.OutputDataReceived += (s, e) => { if (e.Data != null) lock (serverOut) serverOut.AppendLine(e.Data); };
+        DataReceivedEventHandler read = (s, e) => { if (e.Data != null) lock (serverOut) serverOut.AppendLine(e.Data); };
+        server.OutputDataReceived += read;
+        server.ErrorDataReceived += read;
         server.BeginOutputReadLine();
+        server.BeginErrorReadLine();
         WaitServer("Listening on port");
     }
 
@@ -58,8 +61,12 @@ public sealed class AppRun : IDisposable
         foreach (string s in settings) { int i = s.IndexOf('='); vars[s.Substring(0, i)] = s.Substring(i + 1); }
         lock (appLines) appLines.Clear();
         app = Launch("Start.dll", "", vars);
-        app.OutputDataReceived += (s, e) => { if (e.Data != null) lock (appLines) { appLines.Add(e.Data); Monitor.PulseAll(appLines); } };
+        DataReceivedEventHandler read = (s, e) => { if (e.Data != null) lock (appLines) { appLines.Add(e.Data); Monitor.PulseAll(appLines); } };
+        // Errors and exceptions the program logs show among the lines before the screen.
+        app.OutputDataReceived += read;
+        app.ErrorDataReceived += read;
         app.BeginOutputReadLine();
+        app.BeginErrorReadLine();
         return Screen = ReadScreen();
     }
 
@@ -127,8 +134,8 @@ public sealed class AppRun : IDisposable
     {
         var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(Bin, dll) + "\" " + args)
         {
-            RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = false,
-            UseShellExecute = false, StandardOutputEncoding = Encoding.UTF8, WorkingDirectory = Bin,
+            RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
+            UseShellExecute = false, StandardOutputEncoding = Encoding.UTF8, StandardErrorEncoding = Encoding.UTF8, WorkingDirectory = Bin,
         };
         foreach (var kv in vars) info.Environment[kv.Key] = kv.Value;
         return Process.Start(info);
