@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using UnityEngine;
 
 public static class FileUtil {
@@ -33,14 +34,7 @@ public static class FileUtil {
     }
 
     public static bool SaveTextFile(string fullPath, string text) {
-        try {
-            CheckCreateDir(fullPath);
-            File.WriteAllText(fullPath, text);
-            return true;
-        } catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) {
-            Debug.LogError("SaveTextFile failed: " + fullPath + " " + e.Message);
-            return false;
-        }
+        return SaveFile(fullPath, Encoding.UTF8.GetBytes(text));
     }
 
     /// <summary>

@@ -24,9 +24,6 @@ public static class InputUtil {
         eventData.position = screenPos;
         List<RaycastResult> results = new List<RaycastResult>();
         foreach (GraphicRaycaster raycaster in GraphicRaycasterList) {
-            if (raycaster == null) {
-                continue;
-            }
             raycaster.Raycast(eventData, results);
             if (results.Count > 0) {
                 return true;

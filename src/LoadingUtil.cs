@@ -56,11 +56,7 @@ public static class LoadingUtil {
     }
 
     public static int ShowProgressLoading(string label, bool mode) {
-        GameObject obj = Object.Instantiate(ProgressPanelPrefab, PopUpMgr.getInstance().PopUpLayer, false);
-        // Closed through PopUpMgr like any pop-up, so it carries a UIBase.
-        if (obj.GetComponent<UIBase>() == null) {
-            obj.AddComponent<UIBase>();
-        }
+        GameObject obj = Object.Instantiate(ProgressPanelPrefab);
         PopUpMgr.getInstance().PopUp(obj, mode);
         ProgressPanel panel = obj.GetComponent<ProgressPanel>();
         panel.Label = label;

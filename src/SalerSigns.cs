@@ -88,7 +88,7 @@ public class SalerSigns : UIBase
         };
         if (current == null)
         {
-            proxy.Add(data, (succ, res) => OnSaved(succ, res));
+            proxy.Add(data, OnSaved);
         }
         else
         {

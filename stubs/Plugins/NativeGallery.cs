@@ -10,11 +10,7 @@ public static class NativeGallery
 
     public static Permission GetImageFromGallery(MediaPickCallback callback, string title = "", string mime = "image/*", int maxSize = -1)
     {
-        Player.PickHandler = path =>
-        {
-            Player.PickHandler = null;
-            callback(path);
-        };
+        Player.PickHandler = path => callback(path);
         return Permission.Granted;
     }
 }

@@ -33,10 +33,6 @@ public class Store {
         File.Move(path + ".tmp", path, true);
     }
 
-    public static JObject Parse(string json) {
-        return JsonConvert.DeserializeObject<JObject>(json, settings);
-    }
-
     static long Now() {
         return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
     }
@@ -165,7 +161,7 @@ public class Store {
         }
         JObject data;
         try {
-            data = Parse(f["data"]);
+            data = JsonConvert.DeserializeObject<JObject>(f["data"], settings);
         } catch (Exception) {
             data = null;
         }
