@@ -85,6 +85,22 @@ public class BaseScenePage : MonoBehaviour
     }
 
     /// <summary>
+    /// Counts the tiles in use; pooled tiles stay under ItemContainer but inactive.
+    /// </summary>
+    protected int ActiveItemCount()
+    {
+        int count = 0;
+        foreach (Transform child in this.ItemContainer)
+        {
+            if (child.gameObject.activeSelf)
+            {
+                count++;
+            }
+        }
+        return count;
+    }
+
+    /// <summary>
     /// Reuses the last pooled object when there is one; otherwise it creates a new tile under
     /// ItemContainer.
     /// </summary>

@@ -65,19 +65,19 @@ public class LocalPDPacks : MonoBehaviour
         if(ItemMenu == null)
         {
             ItemMenu = Instantiate(ItemMenuPrefab);
+            ItemMenu.AddComponent<CloseWhenOutInteract>();
         }
 
         ItemMenu.transform.SetParent(item.transform,true);
         ItemMenu.transform.localPosition =  Vector2.zero;
-        // Each showing adds another CloseWhenOutInteract component and another delete listener on
-        // the same button.
-        ItemMenu.AddComponent<CloseWhenOutInteract>();
 
-        ItemMenu.transform.Find("BtnDelete").gameObject.GetComponent<Button>().onClick.AddListener(()=>{
+        Button btnDelete = ItemMenu.transform.Find("BtnDelete").gameObject.GetComponent<Button>();
+        // Clears the previous tile's delete handler so one tap deletes only this pack.
+        btnDelete.onClick.RemoveAllListeners();
+        btnDelete.onClick.AddListener(()=>{
             productProxy.DeleteLocalPDPack(item.Data);
-            Destroy(item.gameObject);
-            // Destroy takes effect at the end of the frame, so childCount still counts the deleted
-            // tile here.
+            // DestroyImmediate, so childCount already excludes the deleted tile here.
+            DestroyImmediate(item.gameObject);
             EmptyTip.SetActive(ItemContainer.childCount == 0);
         });
     }

@@ -63,20 +63,20 @@ public class LocalTemplates : BaseScenePage
         if ((Object)this.ItemMenu == (Object)null)
         {
             this.ItemMenu = Object.Instantiate(this.ItemMenuPrefab);
+            this.ItemMenu.AddComponent<CloseWhenOutInteract>();
         }
         // One menu object is shared and moved onto the tapped item.
         this.ItemMenu.transform.SetParent(item.transform, true);
         this.ItemMenu.transform.localPosition = Vector2.zero;
-        // Each time the menu opens, another CloseWhenOutInteract component and another delete
-        // listener are added to it.
-        this.ItemMenu.AddComponent<CloseWhenOutInteract>();
-        this.ItemMenu.transform.Find("BtnDelete").gameObject.GetComponent<Button>().onClick.AddListener((UnityAction)delegate
+        Button btnDelete = this.ItemMenu.transform.Find("BtnDelete").gameObject.GetComponent<Button>();
+        // Clears the previous item's delete handler so one tap deletes only this item.
+        btnDelete.onClick.RemoveAllListeners();
+        btnDelete.onClick.AddListener((UnityAction)delegate
         {
             this.sceneProxy.DeleteLocalTP(item.Data);
             Object.DestroyImmediate(item.gameObject);
-            // The item is removed with DestroyImmediate so the count here reflects the deletion;
-            // inactive pooled tiles are still counted.
-            this.EmptyTip.SetActive(this.ItemContainer.childCount == 0);
+            // The item is removed with DestroyImmediate; inactive pooled tiles are not counted.
+            this.EmptyTip.SetActive(this.ActiveItemCount() == 0);
         });
     }
 

@@ -63,14 +63,17 @@ public class MyScenes : BaseScenePage
         if ((Object)this.ItemMenu == (Object)null)
         {
             this.ItemMenu = Object.Instantiate(this.ItemMenuPrefab);
+            this.ItemMenu.AddComponent<CloseWhenOutInteract>();
         }
         // With false, the menu keeps its local layout when moved; localPosition is then reset to
         // the item's centre.
         this.ItemMenu.transform.SetParent(item.transform, false);
         this.ItemMenu.transform.localPosition = Vector2.zero;
-        this.ItemMenu.AddComponent<CloseWhenOutInteract>();
-        // Listeners build up each time the menu opens, because they are added without clearing the
-        // old ones first.
+        // Clears the previous item's handlers so one tap acts only on this item.
+        foreach (Button button in this.ItemMenu.GetComponentsInChildren<Button>())
+        {
+            button.onClick.RemoveAllListeners();
+        }
         this.ItemMenu.transform.Find("BtnDelete").gameObject.GetComponent<Button>().onClick.AddListener((UnityAction)delegate
         {
             this.sceneProxy.DeleteScene(item.Data.id);
@@ -82,10 +85,10 @@ public class MyScenes : BaseScenePage
                 Directory.Delete(directoryInfo.FullName, true);
             }
             GameObject gameObject = item.gameObject;
-            // Destroy is deferred until the end of the frame, so childCount below still includes
-            // this item.
-            Object.Destroy(gameObject);
-            this.EmptyTip.SetActive(this.ItemContainer.childCount == 0);
+            // DestroyImmediate, so the count below no longer includes this item; inactive pooled
+            // tiles are not counted.
+            Object.DestroyImmediate(gameObject);
+            this.EmptyTip.SetActive(this.ActiveItemCount() == 0);
         });
         this.ItemMenu.transform.Find("BtnShare").gameObject.GetComponent<Button>().onClick.AddListener((UnityAction)delegate
         {

@@ -173,7 +173,7 @@ public class SceneEditor : MonoBehaviour
             if(touchedPiece == null && SceneEditOptions.PieceId != null
                 && (meshBehavior == null || meshBehavior.PiecePlaceable))
             {
-                GameObject go = MonoBehaviour.Instantiate(Resources.Load<GameObject>("SceneEdit/Piecies/Piece" + SceneEditOptions.PieceId));
+                GameObject go = MonoBehaviour.Instantiate(Resources.Load<GameObject>("SceneEdit/Piecies/Piece" + SceneEditOptions.PieceId), SceneEditOptions.PieceContainer);
                 touchedPiece = go.GetComponent<PieceItem>();
                 Piecies.Add(touchedPiece);
                 // The new piece joins the top of the stack, so its offset uses the count after

@@ -82,6 +82,8 @@ public class SceneEditorMediator: MediatorBehaviour {
         raycaster.eventMask = 1 << 0 | 1 << 1 | 1 << 2 | 1 << 4;   // layer0、layer1、layer2和layer4
 
         SceneEditOptions.ModelCamera = this.ModelCamera;
+        // Pieces are placed under the model, so they go with it when the editor exits.
+        SceneEditOptions.PieceContainer = this.Model.transform;
         
         // Unload(false) frees the bundle but keeps the instantiated model and its assets alive.
         request.assetBundle.Unload(false);

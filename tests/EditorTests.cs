@@ -44,7 +44,8 @@ public class EditorTests
         }
     }
 
-    // Pieces: placed on the wall, resized, stacked over another, raised, deleted; a tap picks the top one.
+    // Pieces: placed on the wall, resized, stacked over another, raised, deleted; a tap picks the top one; gone with
+    // the editor.
     [Fact]
     public void PlacesResizesRestacksAndDeletesPieces()
     {
@@ -65,6 +66,7 @@ public class EditorTests
             run.Do("click BtnDelete");
             Assert.Single(Regex.Matches(run.Screen, "Piece1\\(Clone\\) texture"));
             Assert.Contains("[Input] FieldW: 600", run.Do("tap 970 596"));
+            Assert.DoesNotContain("Piece1(Clone)", run.Do("click BtnExitEdit"));
         }
     }
 

@@ -62,21 +62,27 @@ public class ProductTests
         }
     }
 
-    // Local packs: browsed by category (only that category's products), then deleted and offered for download again.
+    // Local packs: browsed by category (only that category's products), then deleted one by one through the menu
+    // each opened last, and offered for download again.
     [Fact]
     public void BrowsesALocalPackByCategoryAndDeletesIt()
     {
         using (var run = new AppRun())
         {
-            DownloadPack(run);
+            AccountTests.SignUpAndLogIn(run);
+            run.Do("click BtnProducts", "click SliceToggle(Clone)#2", "click BtnDownload#1", "wait 1", "click BtnDownload#2", "wait 1",
+                "click SliceToggle(Clone)#1", "click BtnView#1");
             Assert.Contains("[Toggle on] SortToggle(Clone)\n                      Text: 地砖", run.Screen);
             Assert.Contains("Text: 米色地砖", run.Screen);
             Assert.DoesNotContain("Text: 蓝色墙砖", run.Screen);
             run.Do("click SortToggle(Clone)#2");
             Assert.Contains("Text: 蓝色墙砖", run.Screen);
             Assert.DoesNotContain("Text: 米色地砖", run.Screen);
-            run.Do("click BtnBack", "click BtnMenu", "click BtnDelete");
+            run.Do("click BtnBack", "click BtnMenu#2", "click BtnMenu#1", "click BtnDelete");
             Assert.DoesNotContain("Text: 基础瓷砖", run.Screen);
+            Assert.Contains("Text: 花片精选", run.Screen);
+            run.Do("click BtnMenu", "click BtnDelete");
+            Assert.Contains("Text: 还没有下载产品库", run.Screen);
             run.Do("click SliceToggle(Clone)#2");
             Assert.Matches(@"Text: 基础瓷砖\n\s*\[Button\] BtnDownload", run.Screen);
         }

@@ -19,7 +19,8 @@ public class SceneTests
         return Directory.GetDirectories(Path.Combine(run.PersistentPath, "MyScene")).Single();
     }
 
-    // Saving: six faces and the thumbnail in the scene's folder; My Scenes filtered, viewed, deleted.
+    // Saving: six faces and the thumbnail in the scene's folder; My Scenes filtered, viewed, deleted through the menu
+    // opened last, then the last one deleted.
     [Fact]
     public void SavesFiltersViewsAndDeletesAScene()
     {
@@ -38,9 +39,13 @@ public class SceneTests
             run.Do("click BtnBack");
             Assert.DoesNotContain("Front texture", run.Screen);
             Assert.Contains("Text: 我的客厅", run.Screen);
-            run.Do("click BtnMenu", "click BtnDelete");
+            run.Do("click SliceToggle(Clone)#1", "click BtnLoad", "click BtnSaveScene", "type NameField 第二间", "click BtnSave",
+                "click BtnClose", "click BtnExitEdit", "click SliceToggle(Clone)#2", "click BtnMenu#2", "click BtnMenu#1", "click BtnDelete");
             Assert.DoesNotContain("我的客厅", run.Screen);
+            Assert.Contains("Text: 第二间", run.Screen);
             Assert.False(Directory.Exists(dir));
+            run.Do("click BtnMenu", "click BtnDelete");
+            Assert.Contains("Text: 还没有保存的场景", run.Screen);
             run.Quit();
             run.Start();
             Assert.Contains("Text: 还没有保存的场景", run.Do("click SliceToggle(Clone)#2"));

@@ -3,13 +3,6 @@ using Xunit;
 
 public class TemplateTests
 {
-    static void DownloadTemplate(AppRun run)
-    {
-        ProductTests.Guest(run, "click SliceToggle(Clone)#3");
-        run.Do("click BtnDownload#1", "wait 1");
-        Assert.Contains("Text: 现代客厅(已下载)", run.Screen);
-    }
-
     // Online templates: only Android ones, guest rule, filtered by class, then downloaded into the local list.
     [Fact]
     public void FiltersAndDownloadsOnlineTemplates()
@@ -34,26 +27,30 @@ public class TemplateTests
         }
     }
 
-    // Local templates: filtered by every class at once, then deleted and offered for download again.
+    // Local templates: filtered by every class at once, deleted from a filtered list and from the menu opened last,
+    // and offered for download again.
     [Fact]
     public void FiltersAndDeletesLocalTemplates()
     {
         using (var run = new AppRun())
         {
-            DownloadTemplate(run);
-            run.Do("click SliceToggle(Clone)#1", "select MyDropdown(Clone)#1 2");
+            AccountTests.SignUpAndLogIn(run);
+            run.Do("click BtnScenes", "click SliceToggle(Clone)#3", "click BtnDownload#1", "wait 1", "click BtnDownload#2", "wait 1",
+                "click SliceToggle(Clone)#1", "select MyDropdown(Clone)#1 2");
             Assert.DoesNotContain("Text: 现代客厅", run.Screen);
+            run.Do("click BtnMenu", "click BtnDelete");
+            Assert.DoesNotContain("Text: 古典卧室", run.Screen);
             Assert.Contains("Text: 还没有下载模版", run.Screen);
-            run.Do("select MyDropdown(Clone)#1 1", "select MyDropdown(Clone)#3 2");
-            Assert.DoesNotContain("Text: 现代客厅", run.Screen);
-            run.Do("select MyDropdown(Clone)#3 1");
+            run.Do("select MyDropdown(Clone)#1 1");
             Assert.Contains("Text: 现代客厅", run.Screen);
             Assert.DoesNotContain("还没有下载模版", run.Screen);
-            run.Do("click BtnMenu", "click BtnDelete");
+            run.Do("select MyDropdown(Clone)#3 2");
             Assert.DoesNotContain("Text: 现代客厅", run.Screen);
-            Assert.Contains("Text: 还没有下载模版", run.Screen);
             run.Do("click SliceToggle(Clone)#3");
-            Assert.Matches(@"Text: 现代客厅\n\s*\[Button\] BtnDownload", run.Screen);
+            Assert.Matches(@"Text: 古典卧室\n\s*\[Button\] BtnDownload", run.Screen);
+            run.Do("click BtnDownload#2", "wait 1", "click SliceToggle(Clone)#1", "click BtnMenu#2", "click BtnMenu#1", "click BtnDelete");
+            Assert.DoesNotContain("Text: 现代客厅", run.Screen);
+            Assert.Contains("Text: 古典卧室", run.Screen);
         }
     }
 }
