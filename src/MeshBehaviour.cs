@@ -755,11 +755,11 @@ public class MeshBehaviour : MonoBehaviour, IBeginDragHandler, IDragHandler
     private void CalculateCenterForUVMesh()
     {
         //计算centeruv
+        centerUV = Vector2.zero;
+        centerPos = Vector3.zero;
         for (int i = 0; i < 4; i++)
         {
-            // centerUV and centerPos are added to without first being set to zero, so a second
-            // call adds to the earlier sums. Only the first four vertices count, so the mesh is
-            // taken to be a quad.
+            // Only the first four vertices count, so the mesh is taken to be a quad.
             centerUV += oldUV[i];
         }
         centerUV.x /= 4;

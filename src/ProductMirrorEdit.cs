@@ -66,9 +66,7 @@ public class ProductMirrorEdit : MonoBehaviour {
             UpdateTexture();
         });
         BtnVertOverturn.onClick.AddListener(() => {
-            // This button calls CrossOverturn, so it flips both axes and not just the vertical
-            // one.
-            helper.CrossOverturn();
+            helper.VertOverturn();
             UpdateTexture();
         });
 

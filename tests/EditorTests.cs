@@ -1,5 +1,7 @@
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
+using UnityEngine;
 using Xunit;
 
 public class EditorTests
@@ -20,7 +22,8 @@ public class EditorTests
         Assert.DoesNotContain("Exception", run.Screen);
     }
 
-    // Textures: by tap, to the whole group, by dragging the thumbnail, undone, then turned and moved.
+    // Textures: by tap (a painted waist-line strip keeps its centre, so a tap just below it lands on it again), to the
+    // whole group, by dragging the thumbnail, undone, then turned and moved.
     [Fact]
     public void PaintsSurfacesAndUndoes()
     {
@@ -29,7 +32,10 @@ public class EditorTests
             OpenEditor(run);
             run.Do("click BtnUse", "tapobj Floor");
             Has(run, "none", "8x8");
-            run.Do("click SortToggle(Clone)#2", "click TogUseInGroup", "click BtnUse", "tapobj Floor");
+            run.Do("tapobj Strip", "click SortToggle(Clone)#2", "click BtnUse", "tap 960 690");
+            Assert.Contains("Strip texture 16x8", run.Screen);
+            Has(run, "none", "8x8");
+            run.Do("click TogUseInGroup", "click BtnUse", "tapobj Floor");
             Has(run, "16x8", "16x8");
             run.Do("click BtnUndo");
             Has(run, "16x8", "8x8");
@@ -70,7 +76,8 @@ public class EditorTests
         }
     }
 
-    // Processing: a product turned and laid out as a mirrored pattern, saved and selected for painting.
+    // Processing: a product flipped upside down, turned and laid out as a mirrored pattern, saved and selected for
+    // painting.
     [Fact]
     public void ProcessesAMirroredPattern()
     {
@@ -83,7 +90,7 @@ public class EditorTests
             run.Do("click BtnClose", "click SortToggle(Clone)#2", "click BtnUse");
             Assert.Contains("[Image] ProductImg 16x8", run.Screen);
             Assert.Contains("[Image] PreviewImg 8x8", run.Screen);
-            run.Do("click BtnRotateCW90");
+            run.Do("click BtnVertOverturn", "click BtnRotateCW90");
             Assert.Contains("[Image] ProductImg 8x16", run.Screen);
             Assert.Contains("[Image] PreviewImg 4x16", run.Screen);
             Assert.Contains("[Image] PreviewImg 8x8", run.Do("click TogHoriMirror"));
@@ -92,6 +99,12 @@ public class EditorTests
             Assert.DoesNotContain("ProductImg", run.Screen);
             Assert.Contains("[Image] Thumb 75x150", run.Screen);
             Assert.Equal(2, Directory.GetFiles(Path.Combine(run.PersistentPath, "product_mirror")).Length);
+            var helper = new ProductMirrorHelper { MixedTexture = new Texture2D(2, 2) };
+            helper.MixedTexture.LoadImage(File.ReadAllBytes(Path.Combine(run.PersistentPath, "res/product/1/i/101.jpg")));
+            helper.VertOverturn();
+            helper.RotateCW();
+            helper.ComposeCross();
+            Assert.Equal(helper.ComposedTexture.EncodeToPNG(), File.ReadAllBytes(Directory.GetFiles(Path.Combine(run.PersistentPath, "product_mirror"), "*.png").Single()));
             run.Do("tapobj Wall");
             Has(run, "6x12", "none");
         }
