@@ -95,9 +95,7 @@ public class MaskTextureProxy : PureMVC.Patterns.Proxy {
             bool succ = false;
             UnityWebRequest thumbReq = UnityWebRequest.Get(Config.WebHost+task.thumb);
             yield return thumbReq.SendWebRequest();
-            // isDone is true once the request has finished, whether or not it succeeded, so only a
-            // failed path check or save stops the chain here.
-            succ = thumbReq.isDone;
+            succ = HttpUtil.IsRequestSuccess(thumbReq);
             if (succ) {
                 // Server paths are written relative to the persistent folder. Absolute,
                 // drive-qualified or ".." paths are refused so a file cannot land outside it.
@@ -111,7 +109,7 @@ public class MaskTextureProxy : PureMVC.Patterns.Proxy {
                 int cookie = DownloadTaskMgr.Add("下载花片#"+task.id, maskReq);
                 yield return maskReq.SendWebRequest();
                 DownloadTaskMgr.Remove(cookie);
-                succ = maskReq.isDone;
+                succ = HttpUtil.IsRequestSuccess(maskReq);
                 if (succ) {
                     succ = IsPathInsideDataFolder(task.mask) && FileUtil.SaveFile(FileUtil.GetPersistantFilePath(task.mask), maskReq.downloadHandler.data);
                 }
@@ -119,7 +117,7 @@ public class MaskTextureProxy : PureMVC.Patterns.Proxy {
             if (succ) {
                 UnityWebRequest crackReq = UnityWebRequest.Get(Config.WebHost + task.crack);
                 yield return crackReq.SendWebRequest();
-                succ = crackReq.isDone;
+                succ = HttpUtil.IsRequestSuccess(crackReq);
                 if (succ) {
                     succ = IsPathInsideDataFolder(task.crack) && FileUtil.SaveFile(FileUtil.GetPersistantFilePath(task.crack), crackReq.downloadHandler.data);
                 }

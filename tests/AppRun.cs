@@ -48,6 +48,19 @@ public sealed class AppRun : IDisposable
         WaitServer("Listening on port");
     }
 
+    /// <summary>Copies tests/data/content into this run's folder, for a test that changes what the server serves.</summary>
+    public string CopyContent()
+    {
+        string content = Path.Combine(Bin, "data", "content"), web = Path.Combine(Root, "content");
+        foreach (string f in Directory.GetFiles(content, "*", SearchOption.AllDirectories))
+        {
+            string to = Path.Combine(web, Path.GetRelativePath(content, f));
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(f, to);
+        }
+        return web;
+    }
+
     public void StopServer()
     {
         server.Kill(true);

@@ -76,17 +76,23 @@ public class EditorTests
         }
     }
 
-    // Processing: a product flipped upside down, turned and laid out as a mirrored pattern, saved and selected for
-    // painting.
+    // Processing: the patterns updated (a file the server lacks is not saved), a product flipped upside down, turned
+    // and laid out as a mirrored pattern, saved and selected for painting.
     [Fact]
     public void ProcessesAMirroredPattern()
     {
-        using (var run = new AppRun())
+        using (var run = new AppRun(false))
         {
+            string web = run.CopyContent();
+            File.Delete(Path.Combine(web, "res/mask/2/crack.png"));
+            run.StartServer(web);
             OpenEditor(run);
             run.Do("click BtnProcess");
             Assert.Contains("[Button-] BtnSave", run.Screen);
-            run.WaitServer("GET app.example/web/res/mask/2/crack.png 200");
+            run.WaitServer("GET app.example/web/res/mask/2/crack.png 404");
+            Assert.Contains("Text: 花片更新完成", run.Do("show"));
+            Assert.True(File.Exists(Path.Combine(run.PersistentPath, "res/mask/2/mask.png")));
+            Assert.False(File.Exists(Path.Combine(run.PersistentPath, "res/mask/2/crack.png")));
             run.Do("click BtnClose", "click SortToggle(Clone)#2", "click BtnUse");
             Assert.Contains("[Image] ProductImg 16x8", run.Screen);
             Assert.Contains("[Image] PreviewImg 8x8", run.Screen);
