@@ -22,22 +22,17 @@ public class ProductTests
         run.Do("click SliceToggle(Clone)#1", "click BtnView");
     }
 
-    // Online packs: guest rules, the download in the Downloading tab, cut by quitting and resumed on the next start.
+    // Online packs: guest rules, the download in the Downloading tab (the next product starts at 0%), cut by quitting
+    // and resumed on the next start.
     [Fact]
     public void DownloadsAPackAndResumesItAfterAQuit()
     {
         using (var run = new AppRun(false))
         {
-            string web = Path.Combine(run.Root, "content");
-            foreach (string f in Directory.GetFiles(Content, "*", SearchOption.AllDirectories))
-            {
-                string to = Path.Combine(web, Path.GetRelativePath(Content, f));
-                Directory.CreateDirectory(Path.GetDirectoryName(to));
-                File.Copy(f, to);
-            }
-            string img = Path.Combine(web, "res/product/1/i/101.jpg");
-            File.Delete(img);
-            Process.Start("mkfifo", "\"" + img + "\"").WaitForExit();
+            string web = run.CopyContent();
+            string thumb = Path.Combine(web, "res/product/1/t/101.jpg");
+            File.Delete(thumb);
+            Process.Start("mkfifo", "\"" + thumb + "\"").WaitForExit();
             run.StartServer(web);
             Guest(run);
             run.Do("click SliceToggle(Clone)#2");
@@ -49,12 +44,12 @@ public class ProductTests
             Assert.Matches(@"Text: 下载产品库\(基础瓷砖 2/2\)\n\s*Text: 0%", run.Screen);
             Assert.DoesNotContain("没有下载任务", run.Screen);
             run.Quit();
-            File.Delete(img);
-            File.Copy(Path.Combine(Content, "res/product/1/i/101.jpg"), img);
+            File.Delete(thumb);
+            File.Copy(Path.Combine(Content, "res/product/1/t/101.jpg"), thumb);
             Guest(run);
             Assert.Single(Regex.Matches(run.ServerLog, "/i/100.jpg 200"));
-            Assert.Equal(2, Regex.Matches(run.ServerLog, "/t/101.jpg 200").Count);
-            Assert.Equal(File.ReadAllBytes(img), File.ReadAllBytes(Path.Combine(run.PersistentPath, "res/product/1/i/101.jpg")));
+            Assert.Single(Regex.Matches(run.ServerLog, "/i/101.jpg 200"));
+            Assert.Equal(File.ReadAllBytes(thumb), File.ReadAllBytes(Path.Combine(run.PersistentPath, "res/product/1/t/101.jpg")));
             run.Do("click BtnView", "click SortToggle(Clone)#2");
             Assert.Contains("Text: 蓝色墙砖", run.Screen);
             run.Do("click SliceToggle(Clone)#2");
