@@ -90,11 +90,12 @@ public class ResetPWDPanel : UIBase
         // A missing "code" counts as failure.
         bool success = resp["code"] != null && resp.Value<int>("code") == 0;
         if(success){
-            // The alert is its own pop-up, so it stays visible after this panel closes.
-            Alert.Create(Languages.PWD_RESET_SUCC);
             if(ResetedCallback != null){
                 ResetedCallback();
             }
+            // Created after the callback, which may open the login panel, so the alert shows
+            // over it; as its own pop-up it stays visible after this panel closes.
+            Alert.Create(Languages.PWD_RESET_SUCC);
             Close();
         }else{
             Alert.Create(resp.Value<string>("message"));

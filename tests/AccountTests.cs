@@ -89,7 +89,8 @@ public class AccountTests
             SignUp(run, Phone, "secret1");
             run.Do("click BtnFindPwd", "type CellPhone " + Phone, "click BtnSMSCode", "click BtnClose");
             run.Do("type SMSCode " + Code(run, Phone, 2), "type Pwd secret2", "type PwdConfirm secret2", "click BtnConfirm");
-            Assert.Contains("密码重设成功", run.Screen);
+            // The message shows over the login panel that the reset opens.
+            Assert.Matches(@"\[Button\] BtnLogin[\s\S]*Text: 密码重设成功", run.Screen);
             Assert.Contains("用户名或密码错误", LogIn(run, Phone, "secret1"));
             run.Do("click BtnClose");
             Assert.Contains("[Button] BtnSetting", LogIn(run, Phone, "secret2"));
