@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
@@ -53,8 +54,8 @@ public class PersonalPDUploadHelper : MonoBehaviour
                 startFadingTimep = DateTime.Now.Ticks;
                 LoadingUtil.ShowSimpleLoading(base.transform as RectTransform, 1f);
                 StartCoroutine(LoadTextureFromFile(path));
-                // Runs at the same time as the file load; displayTexture waits only once, for one
-                // second, so it does not wait for the decode to finish.
+                // Runs at the same time as the file load; displayTexture waits until the decoded
+                // picture is there.
                 StartCoroutine(displayTexture());
             }
         }, string.Empty, "image/*", -1);
@@ -81,10 +82,7 @@ public class PersonalPDUploadHelper : MonoBehaviour
     /// </summary>
     private IEnumerator displayTexture()
     {
-        if ((UnityEngine.Object)mTexture2D == (UnityEngine.Object)null)
-        {
-            yield return (object)new WaitForSeconds(1f);
-        }
+        yield return new WaitUntil(() => (UnityEngine.Object)mTexture2D != (UnityEngine.Object)null);
         Debug.Log((object)("用时load：" + (DateTime.Now.Ticks - startFadingTimep) / 10000));
         ConfirmPDInfo(mTexture2D);
         mTexture2D = null;
@@ -111,9 +109,9 @@ public class PersonalPDUploadHelper : MonoBehaviour
     {
         FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
         mBuffer = new byte[fs.Length];
-        // The yield hands back the read task, which the coroutine does not wait on, so the buffer
-        // may not be full when the next step runs.
-        yield return (object)fs.ReadAsync(mBuffer, 0, mBuffer.Length);
+        // The decode starts only when the read has filled the buffer.
+        Task<int> read = fs.ReadAsync(mBuffer, 0, mBuffer.Length);
+        yield return new WaitUntil(() => read.IsCompleted);
         Debug.Log((object)("用时yield：" + (DateTime.Now.Ticks - startFadingTimep) / 10000));
         Loom.RunAsync(delegate
         {

@@ -193,6 +193,13 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        readonly Func<bool> m_Predicate;
+        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
+        public override bool keepWaiting => !m_Predicate();
+    }
+
     public class AsyncOperation : YieldInstruction
     {
         internal bool m_IsDone = true;
