@@ -96,7 +96,8 @@ public class MyScenes : BaseScenePage
             // user to connect first.
             if (Application.internetReachability != NetworkReachability.NotReachable)
             {
-                // The share helper is created on the framework object once and reused after that.
+                // The share helper lives on the framework object until its share ends or fails;
+                // a new one is added for the next share.
                 SceneShareHelper sceneShareHelper = FrameWork.Instace.GetComponent<SceneShareHelper>();
                 if ((Object)sceneShareHelper == (Object)null)
                 {

@@ -251,6 +251,7 @@ public class SceneShareHelper : MonoBehaviour
         {
             Alert.Create("分享资源创建失败:" + uploadRequest.error + "\n" + "response:" +
                          uploadRequest.downloadHandler.text);
+            Close();
         }
         else
         {
@@ -261,6 +262,7 @@ public class SceneShareHelper : MonoBehaviour
             if (!paramDic.ContainsKey("id"))
             {
                 Alert.Create("分享资源创建失败:" + "返回参数错误" + uploadRequest.downloadHandler.text);
+                Close();
             }
             else
             {
