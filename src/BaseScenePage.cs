@@ -75,12 +75,15 @@ public class BaseScenePage : MonoBehaviour
     {
         GameObject gameObject = null;
         // Walks backwards and only deactivates the children; pooled objects stay under
-        // ItemContainer, so childCount still counts them.
+        // ItemContainer, so childCount still counts them and those already pooled are skipped.
         for (int num = this.ItemContainer.childCount - 1; num > -1; num--)
         {
             gameObject = this.ItemContainer.GetChild(num).gameObject;
             gameObject.SetActive(false);
-            this.ItemObjsPool.Add(gameObject);
+            if (!this.ItemObjsPool.Contains(gameObject))
+            {
+                this.ItemObjsPool.Add(gameObject);
+            }
         }
     }
 

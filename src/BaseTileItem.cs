@@ -38,18 +38,20 @@ public class BaseTileItem : MonoBehaviour
             {
                 AllocUtil.DestroyTexture(this.Thumb.sprite, true);
             }
+            // Each read of loader.texture makes a new texture, so it is read once.
+            Texture2D texture = loader.texture;
             // Any image larger than 400x300 by default is rejected and its texture freed straight
             // away.
-            if (loader.texture.width > this.maxTexWidth || loader.texture.height > this.maxTexHeight)
+            if (texture.width > this.maxTexWidth || texture.height > this.maxTexHeight)
             {
                 this.isEmbedTexture = true;
                 this.Thumb.sprite = Resources.Load<Sprite>("ImgSizeAlarm");
-                Object.DestroyImmediate(loader.texture);
+                Object.DestroyImmediate(texture);
             }
             else
             {
                 this.isEmbedTexture = false;
-                Sprite sprite = Sprite.Create(loader.texture, new Rect(0.0f, 0.0f, (float)loader.texture.width, (float)loader.texture.height), new Vector2(0.5f, 0.5f));
+                Sprite sprite = Sprite.Create(texture, new Rect(0.0f, 0.0f, (float)texture.width, (float)texture.height), new Vector2(0.5f, 0.5f));
                 this.Thumb.sprite = sprite;
             }
             loader.Dispose();

@@ -73,10 +73,10 @@ public class MeshBehaviour : MonoBehaviour, IBeginDragHandler, IDragHandler
 
     void Start()
     {
-        // These products are read later by OnlyChangeTex to turn a new texture size back into a
+        // These ratios are read later by OnlyChangeTex to turn a new texture size back into a
         // scale.
-        widthScale = width * transform.localScale.x;
-        heightScale = height * transform.localScale.y;
+        widthScale = width / transform.localScale.x;
+        heightScale = height / transform.localScale.y;
 
         intMeshType = GetMeshType_int();
         // The rotation component here is a quaternion component, not an angle in degrees.

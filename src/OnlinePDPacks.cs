@@ -13,7 +13,7 @@ public class OnlinePDPacks : MonoBehaviour
 
     ProductDownloadProxy downloadProxy;
     ProductProxy productProxy;
-    Dictionary<int, OnlinePDPackItem> ItemDic;
+    Dictionary<int, OnlinePDPackItem> ItemDic = new Dictionary<int, OnlinePDPackItem>();
     Dictionary<int, bool> LocalPackIdDic;
     List<int> IDToCheckLabelUpdate = new List<int>();
     
@@ -21,7 +21,7 @@ public class OnlinePDPacks : MonoBehaviour
     {
         productProxy = PureMVC.Patterns.Facade.Instance.RetrieveProxy(ProductProxy.NAME) as ProductProxy;
         downloadProxy = PureMVC.Patterns.Facade.Instance.RetrieveProxy("ProductDownloadProxy") as ProductDownloadProxy;
-        // This is added to the proxy's callback and never removed here.
+        // This is added to the proxy's callback and removed again in OnDestroy.
         downloadProxy.ComplateCallback += OnItemLoaded;
         //get local id list
         List<int> list = productProxy.GetLocalPackIdList();
@@ -131,6 +131,11 @@ public class OnlinePDPacks : MonoBehaviour
                 item.Label.text = data.name;
             }
         }
+    }
+
+    void OnDestroy()
+    {
+        downloadProxy.ComplateCallback -= OnItemLoaded;
     }
 
     void CheckItemLabelUpdate()

@@ -126,6 +126,8 @@ public class OnlineTemplates : BaseScenePage
             OnlineTemplateItem onlineTemplateItem = this.ItemDic[id];
             OnlineSceneTPData data = onlineTemplateItem.Data;
             string text = StringUtil.LimitCharCount(data.name, 18);
+            // A pooled tile may keep the guest label's smaller font, so the prefab's size comes back first.
+            onlineTemplateItem.Label.fontSize = this.ItemPrefab.GetComponent<OnlineTemplateItem>().Label.fontSize;
             // Label priority is downloading first, then update available or downloaded, then
             // guest-blocked, then the plain name.
             if (this.downloadProxy.IsCurrentlyDownloading(id))
@@ -146,7 +148,7 @@ public class OnlineTemplates : BaseScenePage
             else if (this.isGuestForbiden(data))
             {
                 onlineTemplateItem.Label.text = text + Languages.ONLINE_TP_LABEL_GUEST_UNUSEABLE;
-                // This font size is set here and is not reset when a pooled tile is reused.
+                // The guest label is longer, so it uses a smaller font.
                 onlineTemplateItem.Label.fontSize = 20;
             }
             else

@@ -60,7 +60,7 @@ public class PageSwitchHelper{
 			pageData = PageDic[idx];
 		}
         if (pageData != null){
-            if(pageData.Page == null && PrefabDic[idx] != null){
+            if(pageData.Page == null && PrefabDic.ContainsKey(idx) && PrefabDic[idx] != null){
                 // Only built when Page is null, so a cached page keeps its state between switches.
                 pageData.Page = GameObject.Instantiate(PrefabDic[idx], Container, false);
                 if(PageInitCallback != null){

@@ -109,6 +109,7 @@ public class PanoramaSceneSave : MonoBehaviour
         render.Release();
         GameObject.Destroy(render);
         byte[] bytes = texture.EncodeToJPG(90);
+        GameObject.Destroy(texture);
 
         var filePath = SaveFolderName + "/" + Names[ProcessIdx] + ".jpg";
         filePath = FileUtil.GetPersistantFilePath(filePath);

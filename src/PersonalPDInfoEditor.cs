@@ -31,10 +31,16 @@ public class PersonalPDInfoEditor : UIBase
                 Alert.Create("必须填写产品名称");
                 return;
             }
-            // int.Parse throws on empty or non-numeric text, so the width and height fields must
-            // hold whole numbers.
-            data.width = int.Parse(WidthField.text);
-            data.height = int.Parse(HeightField.text);
+            // The width and height fields must hold whole numbers; anything else is refused with a
+            // message.
+            int width, height;
+            if(!int.TryParse(WidthField.text, out width) || !int.TryParse(HeightField.text, out height))
+            {
+                Alert.Create("产品宽高必须填写整数");
+                return;
+            }
+            data.width = width;
+            data.height = height;
             data.intro = IntroField.text.Trim();
             // The returned data carries no thumb or id; the caller must fill those in.
             if(confirmCallback != null)

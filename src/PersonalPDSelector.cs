@@ -36,6 +36,8 @@ public class PersonalPDSelector : MonoBehaviour, ITextureSelector
         proxy = Facade.Instance.RetrieveProxy("PersonalPDProxy") as PersonalPDProxy;
         proxy.onAddCallback += OnUploadPersonalPD;
         var list = proxy.GetList();
+        // The list comes newest first and each item is moved to the top, so it is added oldest first.
+        list.Reverse();
         itemDic = new Dictionary<int, TextureItem>();
         foreach (var data in list)
         {

@@ -112,6 +112,7 @@ public class PersonalPDUploadHelper : MonoBehaviour
         // The decode starts only when the read has filled the buffer.
         Task<int> read = fs.ReadAsync(mBuffer, 0, mBuffer.Length);
         yield return new WaitUntil(() => read.IsCompleted);
+        fs.Close();
         Debug.Log((object)("用时yield：" + (DateTime.Now.Ticks - startFadingTimep) / 10000));
         Loom.RunAsync(delegate
         {

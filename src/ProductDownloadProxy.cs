@@ -55,8 +55,11 @@ public class ProductDownloadProxy : Proxy {
                             UnityWebRequest req3 = UnityWebRequest.Get(Config.WebHost + GetProductListJsonURI(data.pack_id));
                             DownloadTaskMgr.UpdateProgress(cookie, 0.9f);
                             DownloadFile(req3, (listReq) => {
-                                // The list response is parsed without a success check. On failure
-                                // the parse may throw and leave the task in TaskDic.
+                                // A failed list request cancels the task, as the two before it do.
+                                if (!HttpUtil.IsRequestSuccess(listReq)) {
+                                    CancelDownload(data.pack_id);
+                                    return;
+                                }
                                 UpdateProductDB(data.pack_id, listReq.downloadHandler.text);
                                 UpdatePackDB(data);
                                 // The catalogue task must be removed before

@@ -57,9 +57,12 @@ public class ProductInspector : UIBase
             // Frees the previous sprite's texture before replacing it, so setting Data more than
             // once does not leak textures.
             AllocUtil.DestroyTexture(this.PDImage.sprite, true);
-            Sprite sprite = Sprite.Create(loader.texture, new Rect(0.0f, 0.0f, (float)loader.texture.width, (float)loader.texture.height), new Vector2(0.5f, 0.5f));
+            // Each read of loader.texture makes a new texture, so it is read once.
+            Texture2D texture = loader.texture;
+            Sprite sprite = Sprite.Create(texture, new Rect(0.0f, 0.0f, (float)texture.width, (float)texture.height), new Vector2(0.5f, 0.5f));
             this.PDImage.sprite = sprite;
         }
+        loader.Dispose();
     }
 
     public override void OnDestroy()

@@ -36,8 +36,10 @@ public class ProductMirrorHelper {
     }
 
     public void LoadTexture(ITextureData data, System.Action callback) {
-        // Frees the textures of any previous picture before the new load replaces them.
+        // Frees the textures of any previous picture before the new load replaces them; the new
+        // picture starts unturned.
         ResetHelper();
+        angle = 0;
         activedData = data;
         Res.LoadTexture2DAsync(FileUtil.GetPersistantFileURL(data.img), (Texture2D texture) => {
             MixedTexture = texture;
@@ -314,6 +316,7 @@ public class ProductMirrorHelper {
         var img = "product_mirror/" + name + ".png";
 
         var result = FileUtil.SaveFile(FileUtil.GetPersistantFilePath(thumbImg), thumb.EncodeToJPG());
+        Object.Destroy(thumb);
         // The full image is written only if the thumbnail was written, and the pattern is
         // registered only if both files exist.
         if (result) {

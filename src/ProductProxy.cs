@@ -158,9 +158,14 @@ public class ProductProxy : Proxy {
         // not serve an older list.
         UnityWebRequest request = UnityWebRequest.Get(Config.WebHost + "config/product_packs.json?ver=" + TimeUtil.GetMinuteTimestamp());
         yield return request.SendWebRequest();
-        OnlinePDPackDatas = JsonConvert.DeserializeObject<List<OnlinePDPackData>>(request.downloadHandler.text);
-        if (callback != null) {
-            callback();
+        // On a failed request the callback never runs and OnlinePDPackDatas stays null for the
+        // next try.
+        if (HttpUtil.IsRequestSuccess(request)) {
+            OnlinePDPackDatas = JsonConvert.DeserializeObject<List<OnlinePDPackData>>(request.downloadHandler.text);
+            if (callback != null) {
+                callback();
+            }
         }
+        request.Dispose();
     }
 }

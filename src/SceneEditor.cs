@@ -146,7 +146,7 @@ public class SceneEditor : MonoBehaviour
     private void RotateTexture()
     {
        GameObject obj = GetHittedGameObj();
-        if (obj != null)
+        if (obj != null && obj.GetComponent<MeshBehaviour>() != null)
         {
             obj.GetComponent<MeshBehaviour>().NewUVRotate();
         }
@@ -504,12 +504,15 @@ public class SceneEditor : MonoBehaviour
         WWW www = new WWW(FileUtil.GetPersistantFileURL(textureData.img));
         yield return www;
 
-        // After the yield the request is finished, so the texture is always cached and passed on,
-        // with no check for a failed load.
-        if(www.isDone)
+        // After the yield the request is finished; only a load without error is cached and passed
+        // on.
+        if(www.isDone && string.IsNullOrEmpty(www.error))
         {   
-            SceneTextureMgr.CacheTextre(textureData.img, www.texture);
-            callback(www.texture);
+            // Each read of www.texture makes a new texture, so it is read once.
+            Texture2D texture = www.texture;
+            SceneTextureMgr.CacheTextre(textureData.img, texture);
+            callback(texture);
         }
+        www.Dispose();
     }
 }

@@ -178,6 +178,7 @@ public class SceneEditorMediator: MediatorBehaviour {
         // Static options are reset first so nothing keeps pointing at the model or camera
         // destroyed below.
         SceneEditOptions.Reset();
+        TextureItem.BeginDragCallback = null;
         if(Model != null)
         {
             GameObject.Destroy(Model);

@@ -248,6 +248,7 @@ public class SceneProxy : Proxy {
                 callback();
             }
         }
+        request.Dispose();
     }
 
 

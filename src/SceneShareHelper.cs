@@ -149,6 +149,12 @@ public class SceneShareHelper : MonoBehaviour
 
         progressCookie = LoadingUtil.ShowProgressLoading("正在合成分享数据", true);
 
+        // A load still pending from an earlier confirm is stopped, so only one chain composes.
+        if (taskCookie != 0)
+        {
+            Res.StopAsyncTask(taskCookie);
+        }
+
         // Reset to -1 because ComposeSurface increments before use, which makes the first surface
         // index 0.
         processIdx = -1;
@@ -276,7 +282,10 @@ public class SceneShareHelper : MonoBehaviour
             }
         }
 
+        uploadRequest.Dispose();
         uploadRequest = null;
+        thumbUploadRequest.Dispose();
+        thumbUploadRequest = null;
     }
 
     void showProgess()

@@ -80,9 +80,9 @@ public class SceneTemplateDownloadProxy : Proxy {
     private void _Download(UnityWebRequest request, string fileURI, OnlineSceneTPData data) {
         DownloadTaskMgr.AddToQueue(request, (UnityWebRequest _request, bool downloadSucc) => {
             string fullFileName = FileUtil.GetPersistantFilePath(fileURI);
-            // The body is written even when the request failed; CheckTaskComplate then treats the
-            // task as an error.
-            bool succ = FileUtil.SaveFile(fullFileName, request.downloadHandler.data);
+            // A failed request writes nothing, so a stored file stays as it was; CheckTaskComplate
+            // then treats the task as an error.
+            bool succ = !downloadSucc || FileUtil.SaveFile(fullFileName, request.downloadHandler.data);
             if (!succ) {
                 Alert.Create(Languages.DOWNLOAD_SCENE_WRITE_FAILED);
             }
@@ -101,8 +101,8 @@ public class SceneTemplateDownloadProxy : Proxy {
                 bool anyError = false;
                 DownloadTaskMgr.Remove(curTask.cookie);
                 if (HttpUtil.IsRequestSuccess(curTask.ModelRequest) && HttpUtil.IsRequestSuccess(curTask.ThumbRequest)) {
+                    SQLiteHelper dbHelper = DB.GetDBHelper();
                     try {
-                        SQLiteHelper dbHelper = DB.GetDBHelper();
                         SqliteDataReader result = dbHelper.ExecuteQuery("select id from scene_template where template_id=" + data.id);
                         // Any older row for this template is deleted so the table holds one row
                         // per template_id.
@@ -115,10 +115,12 @@ public class SceneTemplateDownloadProxy : Proxy {
                         );
                         dbHelper.CloseConnection();
                         DownloadedMark[data.id] = true;
+                        retriedTimes.Remove(data.id);
                         if (ComplateCallback != null) {
                             ComplateCallback(data.id);
                         }
                     } catch (Exception) {
+                        dbHelper.CloseConnection();
                         anyError = true;
                     }
                 } else {

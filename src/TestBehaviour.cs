@@ -15,6 +15,7 @@ public class TestBehaviour : MediatorBehaviour
     public override IList<string> ListNotificationInterests()
     {
         var data = new List<string>();
+        data.Add("openTextureSelector");
         return data;
     }
 

@@ -85,13 +85,13 @@ public class TextInputUtil
     {
         Text label = toggle.GetComponentInChildren<Text>();
         label.color = new Color(0.82f, 0.2f, 0.2f);
-        // The delegater is never removed, so each call adds another component and another restore
-        // handler.
+        // The delegater removes itself after the first restore, so repeated calls leave none behind.
         UIPointerDelegater delegater = toggle.gameObject.AddComponent<UIPointerDelegater>();
 
         delegater.PointerClickAction += () =>
         {
             label.color = oriColor;
+            GameObject.Destroy(delegater);
         };
     }
 

@@ -236,4 +236,26 @@ public class DataRuleTests : IDisposable
             Assert.Single(Regex.Matches(run.ServerLog, "scene_templates.json"));
         }
     }
+
+    // The tile pool: freeing while tiles are still pooled pools each tile once, so a longer list gets a tile per entry.
+    [Fact]
+    public void PoolsEachTileOnce()
+    {
+        var page = new GameObject("rule-page").AddComponent<PoolPage>();
+        page.ItemPrefab = new GameObject("rule-tile");
+        page.ItemContainer = page.transform;
+        page.Take(2);
+        page.Free();
+        page.Take(1);
+        page.Free();
+        Assert.Equal(3, page.Take(3).Distinct().Count());
+        UnityEngine.Object.DestroyImmediate(page.ItemPrefab);
+        UnityEngine.Object.DestroyImmediate(page.gameObject);
+    }
+
+    class PoolPage : BaseScenePage
+    {
+        public List<GameObject> Take(int n) => Enumerable.Range(0, n).Select(i => GetItemObj()).ToList();
+        public void Free() => FreeItemObjs();
+    }
 }

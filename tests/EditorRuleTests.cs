@@ -113,6 +113,16 @@ public class EditorRuleTests : IDisposable
         piece.SetHeight(1200);
         Near(1, 2, UV(piece)[2]);
         Assert.Equal(new Vector2(300, 1200), piece.GetLengthSize());
+
+        // A tag-limited surface keeps its scale for a texture of its own size and widens with a wider one.
+        var tag = Wall("rule-tag");
+        tag.classify_model = Classify_Model.TagLimit;
+        tag.transform.localScale = new Vector3(2, 2, 1);
+        Frame.Step();
+        tag.SetTexture(new Texture2D(16, 8), new LocalPDData { img = dir + "/102.jpg", width = 600, height = 600 });
+        Assert.Equal(new Vector3(2, 2, 1), tag.transform.localScale);
+        tag.SetTexture(new Texture2D(16, 8), new LocalPDData { img = dir + "/103.jpg", width = 1200, height = 600 });
+        Assert.Equal(new Vector3(4, 2, 1), tag.transform.localScale);
     }
 
     // Undo: one step for a group, back to a texture the cache dropped (read again from its file).
@@ -222,6 +232,11 @@ public class EditorRuleTests : IDisposable
         helper.RotateCW();
         helper.ComposeCross();
         Assert.Equal(new Vector2(1200, 600), helper.GetComposedTextureSize());
+        // A new picture starts unturned.
+        helper.LoadTexture(new LocalPDData { img = SaveImage("p.png", Grad(10, 20)), width = 300, height = 600 }, () => { });
+        Settle();
+        helper.ComposeCross();
+        Assert.Equal(new Vector2(600, 1200), helper.GetComposedTextureSize());
         helper.ResetHelper();
     }
 

@@ -57,6 +57,32 @@ public class ProductTests
         }
     }
 
+    // A failed pack list is asked for again on the next visit; a failed product list ends the download, which can
+    // then start again.
+    [Fact]
+    public void OffersAPackAgainAfterAFailedList()
+    {
+        using (var run = new AppRun(false))
+        {
+            string web = run.CopyContent();
+            string packs = Path.Combine(web, "config/product_packs.json"), list = Path.Combine(web, "res/product/1/list.json");
+            File.Move(packs, packs + ".bak");
+            File.Move(list, list + ".bak");
+            run.StartServer(web);
+            Guest(run);
+            run.Do("click SliceToggle(Clone)#2");
+            Assert.DoesNotContain("Exception", run.Screen);
+            File.Move(packs + ".bak", packs);
+            run.Do("click SliceToggle(Clone)#1", "click SliceToggle(Clone)#2", "click BtnDownload#1", "wait 1");
+            Assert.DoesNotContain("Exception", run.Screen);
+            run.Do("click SliceToggle(Clone)#1", "click SliceToggle(Clone)#2");
+            Assert.Matches(@"Text: 基础瓷砖\n\s*\[Button\] BtnDownload", run.Screen);
+            File.Move(list + ".bak", list);
+            run.Do("click BtnDownload#1", "wait 1");
+            Assert.Contains("Text: 基础瓷砖(已下载)", run.Screen);
+        }
+    }
+
     // Local packs: browsed by category (only that category's products), then deleted one by one through the menu
     // each opened last, and offered for download again.
     [Fact]
@@ -112,7 +138,9 @@ public class ProductTests
             Assert.Contains("Text: 还没有个人产品", run.Screen);
             run.Do("click BtnAdd", "pick " + Path.Combine(Content, "res/product/1/i/101.jpg"), "wait 1");
             Assert.Contains("[Input] WidthField: 16\n      [Input] HeightField: 8", run.Screen);
-            run.Do("type NameField 我的砖", "type WidthField 300", "type IntroField 仿古", "click BtnOK");
+            run.Do("type NameField 我的砖", "type WidthField 30.5", "click BtnOK");
+            Assert.Contains("Text: 产品宽高必须填写整数", run.Screen);
+            run.Do("click BtnClose", "type WidthField 300", "type IntroField 仿古", "click BtnOK");
             Assert.Contains("Text: 我的砖", run.Screen);
             Assert.DoesNotContain("还没有个人产品", run.Screen);
             Assert.Equal(2, Directory.GetFiles(Path.Combine(run.PersistentPath, "personal_pd")).Length);

@@ -3,12 +3,15 @@ using Xunit;
 
 public class TemplateTests
 {
-    // Online templates: only Android ones, guest rule, filtered by class, then downloaded into the local list.
+    // Online templates: only Android ones, guest rule, filtered by class, then downloaded into the local list; a failed
+    // update keeps the stored model.
     [Fact]
     public void FiltersAndDownloadsOnlineTemplates()
     {
-        using (var run = new AppRun())
+        using (var run = new AppRun(false))
         {
+            string web = run.CopyContent();
+            run.StartServer(web);
             ProductTests.Guest(run, "click SliceToggle(Clone)#3");
             Assert.Matches(@"Text: 现代客厅\n\s*\[Button\] BtnDownload", run.Screen);
             Assert.Matches(@"Text: 古典卧室\\n\(正式用户可下载\)\n\s*\[Button-\] BtnDownload", run.Screen);
@@ -24,6 +27,17 @@ public class TemplateTests
             Assert.True(File.Exists(Path.Combine(run.PersistentPath, "res/scene/1/model.android")));
             run.Do("click SliceToggle(Clone)#1");
             Assert.Matches(@"\[Button\] BtnLoad\n\s*\[Image\] Thumb 8x6\n\s*Text: 现代客厅", run.Screen);
+            run.Quit();
+            string json = Path.Combine(web, "config/scene_templates.json"), model = Path.Combine(web, "res/scene/1/model.android");
+            string[] lines = File.ReadAllLines(json);
+            lines[1] = lines[1].Replace("\"version\":\"1\"", "\"version\":\"2\"");
+            File.WriteAllLines(json, lines);
+            byte[] stored = File.ReadAllBytes(model);
+            File.Delete(model);
+            ProductTests.Guest(run, "click SliceToggle(Clone)#3");
+            Assert.Contains("Text: 现代客厅(可更新)", run.Screen);
+            Assert.Contains("下载失败", run.Do("click BtnDownload#1", "wait 1"));
+            Assert.Equal(stored, File.ReadAllBytes(Path.Combine(run.PersistentPath, "res/scene/1/model.android")));
         }
     }
 
