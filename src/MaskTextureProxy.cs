@@ -101,6 +101,7 @@ public class MaskTextureProxy : PureMVC.Patterns.Proxy {
                 // drive-qualified or ".." paths are refused so a file cannot land outside it.
                 succ = IsPathInsideDataFolder(task.thumb) && FileUtil.SaveFile(FileUtil.GetPersistantFilePath(task.thumb), thumbReq.downloadHandler.data);
             }
+            thumbReq.Dispose();
             // Mask and crack are only fetched after the previous file was saved. A row is written
             // only when all three were saved.
             if (succ) {
@@ -113,6 +114,7 @@ public class MaskTextureProxy : PureMVC.Patterns.Proxy {
                 if (succ) {
                     succ = IsPathInsideDataFolder(task.mask) && FileUtil.SaveFile(FileUtil.GetPersistantFilePath(task.mask), maskReq.downloadHandler.data);
                 }
+                maskReq.Dispose();
             }
             if (succ) {
                 UnityWebRequest crackReq = UnityWebRequest.Get(Config.WebHost + task.crack);
@@ -121,6 +123,7 @@ public class MaskTextureProxy : PureMVC.Patterns.Proxy {
                 if (succ) {
                     succ = IsPathInsideDataFolder(task.crack) && FileUtil.SaveFile(FileUtil.GetPersistantFilePath(task.crack), crackReq.downloadHandler.data);
                 }
+                crackReq.Dispose();
             }
             if (succ) {
                 SQLiteHelper db = DB.GetDBHelper();

@@ -243,7 +243,8 @@ public class ProductDownloadProxy : Proxy {
     /// </summary>
     private void DownloadFile(UnityWebRequest request, Action<UnityWebRequest> callback, bool saveFile = false, string fileURI = null) {
         DownloadTaskMgr.AddToQueue(request, (_request, downloadSucc) => {
-            if (saveFile && fileURI != null) {
+            // A failed request writes nothing, so a stored file stays as it was.
+            if (saveFile && fileURI != null && downloadSucc) {
                 bool succ = IsPathInsideDataFolder(fileURI) && FileUtil.SaveFile(FileUtil.GetPersistantFilePath(fileURI), request.downloadHandler.data);
                 if (!succ) {
                     Alert.Create(Languages.DOWNLOAD_PD_WRITE_FAILED);
