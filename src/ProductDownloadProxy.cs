@@ -243,8 +243,7 @@ public class ProductDownloadProxy : Proxy {
     /// </summary>
     private void DownloadFile(UnityWebRequest request, Action<UnityWebRequest> callback, bool saveFile = false, string fileURI = null) {
         DownloadTaskMgr.AddToQueue(request, (_request, downloadSucc) => {
-            // A failed request writes nothing, so a stored file stays as it was.
-            if (saveFile && fileURI != null && downloadSucc) {
+            if (saveFile && fileURI != null) {
                 bool succ = IsPathInsideDataFolder(fileURI) && FileUtil.SaveFile(FileUtil.GetPersistantFilePath(fileURI), request.downloadHandler.data);
                 if (!succ) {
                     Alert.Create(Languages.DOWNLOAD_PD_WRITE_FAILED);

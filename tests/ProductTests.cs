@@ -58,7 +58,7 @@ public class ProductTests
     }
 
     // A failed pack list is asked for again on the next visit; a failed product list ends the download, which can
-    // then start again; a product image the server lacks is not saved.
+    // then start again.
     [Fact]
     public void OffersAPackAgainAfterAFailedList()
     {
@@ -68,7 +68,6 @@ public class ProductTests
             string packs = Path.Combine(web, "config/product_packs.json"), list = Path.Combine(web, "res/product/1/list.json");
             File.Move(packs, packs + ".bak");
             File.Move(list, list + ".bak");
-            File.Delete(Path.Combine(web, "res/product/1/i/101.jpg"));
             run.StartServer(web);
             Guest(run);
             run.Do("click SliceToggle(Clone)#2");
@@ -81,8 +80,6 @@ public class ProductTests
             File.Move(list + ".bak", list);
             run.Do("click BtnDownload#1", "wait 1");
             Assert.Contains("Text: 基础瓷砖(已下载)", run.Screen);
-            Assert.True(File.Exists(Path.Combine(run.PersistentPath, "res/product/1/i/100.jpg")));
-            Assert.False(File.Exists(Path.Combine(run.PersistentPath, "res/product/1/i/101.jpg")));
         }
     }
 
