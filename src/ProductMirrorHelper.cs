@@ -25,6 +25,7 @@ public class ProductMirrorHelper {
     }
 
     public void ResetHelper() {
+        angle = 0;
         if (MixedTexture != null) {
             Object.Destroy(MixedTexture);
             MixedTexture = null;
@@ -39,7 +40,6 @@ public class ProductMirrorHelper {
         // Frees the textures of any previous picture before the new load replaces them; the new
         // picture starts unturned.
         ResetHelper();
-        angle = 0;
         activedData = data;
         Res.LoadTexture2DAsync(FileUtil.GetPersistantFileURL(data.img), (Texture2D texture) => {
             MixedTexture = texture;
