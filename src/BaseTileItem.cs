@@ -51,7 +51,7 @@ public class BaseTileItem : MonoBehaviour
             else
             {
                 this.isEmbedTexture = false;
-                Sprite sprite = Sprite.Create(texture, new Rect(0.0f, 0.0f, (float)texture.width, (float)texture.height), new Vector2(0.5f, 0.5f));
+                Sprite sprite = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
                 this.Thumb.sprite = sprite;
             }
             loader.Dispose();

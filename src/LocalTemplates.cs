@@ -43,14 +43,14 @@ public class LocalTemplates : BaseScenePage
             // Pooled tiles keep their old listeners, so each one is cleared before it is rebound
             // to this data.
             item.BtnMenu.onClick.RemoveAllListeners();
-            item.BtnMenu.onClick.AddListener((UnityAction)delegate
+            item.BtnMenu.onClick.AddListener(delegate
             {
                 this.ShowMenu(item);
             });
             item.BtnLoad.onClick.RemoveAllListeners();
-            item.BtnLoad.onClick.AddListener((UnityAction)delegate
+            item.BtnLoad.onClick.AddListener(delegate
             {
-                PureMVC.Patterns.Facade.Instance.SendNotification("loadSceneTemplate", (object)data);
+                PureMVC.Patterns.Facade.Instance.SendNotification("loadSceneTemplate", data);
             });
             // Names are limited to 20 characters for the tile label.
             item.Label.text = StringUtil.LimitCharCount(data.name, 20);
@@ -60,7 +60,7 @@ public class LocalTemplates : BaseScenePage
 
     private void ShowMenu(LocalTemplateItem item)
     {
-        if ((Object)this.ItemMenu == (Object)null)
+        if (this.ItemMenu == null)
         {
             this.ItemMenu = Object.Instantiate(this.ItemMenuPrefab);
             this.ItemMenu.AddComponent<CloseWhenOutInteract>();
@@ -71,7 +71,7 @@ public class LocalTemplates : BaseScenePage
         Button btnDelete = this.ItemMenu.transform.Find("BtnDelete").gameObject.GetComponent<Button>();
         // Clears the previous item's delete handler so one tap deletes only this item.
         btnDelete.onClick.RemoveAllListeners();
-        btnDelete.onClick.AddListener((UnityAction)delegate
+        btnDelete.onClick.AddListener(delegate
         {
             this.sceneProxy.DeleteLocalTP(item.Data);
             Object.DestroyImmediate(item.gameObject);
@@ -82,7 +82,7 @@ public class LocalTemplates : BaseScenePage
 
     private void OnDestroy()
     {
-        if ((Object)this.ItemMenu != (Object)null)
+        if (this.ItemMenu != null)
         {
             Object.Destroy(this.ItemMenu);
         }

@@ -276,7 +276,7 @@ public class MeshBehaviour : MonoBehaviour, IBeginDragHandler, IDragHandler
         if (gameObject.tag == "Piece" || width == 0 || height == 0) return 0.0f;//独立片不旋转
         Vector2 wDirectionV3 = new Vector2(0, 0);
 
-        wDirectionV3.x = (float)-(mesh.vertices[1].x - mesh.vertices[0].x);
+        wDirectionV3.x = -(mesh.vertices[1].x - mesh.vertices[0].x);
         wDirectionV3.y = mesh.vertices[1].y - mesh.vertices[0].y;
         Vector2 wdv = wDirectionV3;
         Vector2 ddd = (mesh.uv[1] - mesh.uv[0]);
@@ -285,7 +285,7 @@ public class MeshBehaviour : MonoBehaviour, IBeginDragHandler, IDragHandler
         // The result is the angle of the first mesh edge minus the angle of the same edge in pixel
         // space, in degrees. Atan covers only half a turn, so edges pointing opposite ways give
         // the same angle.
-        return (float)((Mathf.Atan(wdv.y / wdv.x) - Mathf.Atan(ddd.y / ddd.x)) / Mathf.PI * 180.0f);
+        return (Mathf.Atan(wdv.y / wdv.x) - Mathf.Atan(ddd.y / ddd.x)) / Mathf.PI * 180.0f;
     }
 
     void ChangeTextures(Texture targetTexture)
@@ -640,7 +640,7 @@ public class MeshBehaviour : MonoBehaviour, IBeginDragHandler, IDragHandler
         }
         // The shift is how far vertex 0 moved; the strip is then pushed outward from the group
         // centre by that much so its inner edge stays in place.
-        float changeRectY = (float)(oldMeshPos[0].y - mesh.vertices[0].y) * 1;
+        float changeRectY = oldMeshPos[0].y - mesh.vertices[0].y;
         Vector2 groupCenterVec2 = new Vector2(AllTransform[(int)nowGroupNum].z / AllObjectNum[(int)nowGroupNum],
                                               AllTransform[(int)nowGroupNum].x / AllObjectNum[(int)nowGroupNum]);
         Vector3 nowPosition = transform.position;
@@ -716,7 +716,7 @@ public class MeshBehaviour : MonoBehaviour, IBeginDragHandler, IDragHandler
             }
         }
 
-        float changeRectY = (float)(oldMeshPos[0].y - mesh.vertices[0].y) * 1;
+        float changeRectY = oldMeshPos[0].y - mesh.vertices[0].y;
         Vector2 groupCenterVec2 = new Vector2(AllTransform[(int)nowGroupNum].z / AllObjectNum[(int)nowGroupNum],
                                               AllTransform[(int)nowGroupNum].x / AllObjectNum[(int)nowGroupNum]);
         Vector3 nowPosition = transform.position;
@@ -807,7 +807,7 @@ public class MeshBehaviour : MonoBehaviour, IBeginDragHandler, IDragHandler
             for (int i = 0; i < v3_old.Length; i++)
             {
                 //计算出新的uv应摆放的位置UV左下角为原点
-                uv_New[i].x = (float)-((v3_new[i].x - mesh.vertices[0].x) * vector2ScaleValue.x / width);
+                uv_New[i].x = -((v3_new[i].x - mesh.vertices[0].x) * vector2ScaleValue.x / width);
             }
         }
         else if (classify_model == FenmeLix.Classify_Model.jiaohua)
@@ -819,7 +819,7 @@ public class MeshBehaviour : MonoBehaviour, IBeginDragHandler, IDragHandler
             for (int i = 0; i < v3_old.Length; i++)
             {
                 //计算出新的uv应摆放的位置以UV左下角为原点
-                uv_New[i].x = (float)-((v3_new[i].x - mesh.vertices[0].x) * vector2ScaleValue.x / width);
+                uv_New[i].x = -((v3_new[i].x - mesh.vertices[0].x) * vector2ScaleValue.x / width);
             }
         }
         else
@@ -828,7 +828,7 @@ public class MeshBehaviour : MonoBehaviour, IBeginDragHandler, IDragHandler
             {
                 //计算出新的uv应摆放的位置以UV左下角为原点
 
-                uv_New[i].x = (float)-((v3_new[i].x - mesh.vertices[0].x) * vector2ScaleValue.x / width);
+                uv_New[i].x = -((v3_new[i].x - mesh.vertices[0].x) * vector2ScaleValue.x / width);
                 if (base.tag == "Piece")
                 {
                     uv_New[i].y = (v3_new[i].z - mesh.vertices[0].z) * vector2ScaleValue.y / height;
@@ -843,11 +843,11 @@ public class MeshBehaviour : MonoBehaviour, IBeginDragHandler, IDragHandler
     {
         bool successful = false;
 
-        float rad = (float)(degree * Mathf.PI / 180);
+        float rad = degree * Mathf.PI / 180;
         // Scaling by width and height before turning and dividing after rotates the pattern in
         // pixel space, so non-square images keep their shape.
-        dst.x = (float)((Mathf.Cos(rad) * srt.x * width) - (Mathf.Sin(rad) * srt.y * height)) / width;
-        dst.y = (float)((Mathf.Sin(rad) * srt.x * width) + (Mathf.Cos(rad) * srt.y * height)) / height;
+        dst.x = ((Mathf.Cos(rad) * srt.x * width) - (Mathf.Sin(rad) * srt.y * height)) / width;
+        dst.y = ((Mathf.Sin(rad) * srt.x * width) + (Mathf.Cos(rad) * srt.y * height)) / height;
   
         return successful;
     }
@@ -864,8 +864,8 @@ public class MeshBehaviour : MonoBehaviour, IBeginDragHandler, IDragHandler
         for (int i = 0; i < oldUV.Length; i++)
         {
             float rad = (float)(45 * Math.PI / 180);
-            realUV[i].x = (float)((Mathf.Cos(rad) * oldUV[i].x * width) - (Mathf.Sin(rad) * oldUV[i].y * height)) / width;
-            realUV[i].y = (float)((Mathf.Sin(rad) * oldUV[i].x * width) + (Mathf.Cos(rad) * oldUV[i].y * height)) / height;
+            realUV[i].x = ((Mathf.Cos(rad) * oldUV[i].x * width) - (Mathf.Sin(rad) * oldUV[i].y * height)) / width;
+            realUV[i].y = ((Mathf.Sin(rad) * oldUV[i].x * width) + (Mathf.Cos(rad) * oldUV[i].y * height)) / height;
         }
         mesh.uv = realUV;
     }

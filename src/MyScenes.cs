@@ -44,14 +44,14 @@ public class MyScenes : BaseScenePage
             item.Data = data;
             item.LoadThumb(FileUtil.GetPersistantFileURL(data.thumb));
             item.BtnMenu.onClick.RemoveAllListeners();
-            item.BtnMenu.onClick.AddListener((UnityAction)delegate
+            item.BtnMenu.onClick.AddListener(delegate
             {
                 this.ShowMenu(item);
             });
             item.BtnLoad.onClick.RemoveAllListeners();
-            item.BtnLoad.onClick.AddListener((UnityAction)delegate
+            item.BtnLoad.onClick.AddListener(delegate
             {
-                PureMVC.Patterns.Facade.Instance.SendNotification("viewScene", (object)data);
+                PureMVC.Patterns.Facade.Instance.SendNotification("viewScene", data);
             });
             item.Label.text = StringUtil.LimitCharCount(data.name, 20);
         }
@@ -60,7 +60,7 @@ public class MyScenes : BaseScenePage
 
     private void ShowMenu(MySceneItem item)
     {
-        if ((Object)this.ItemMenu == (Object)null)
+        if (this.ItemMenu == null)
         {
             this.ItemMenu = Object.Instantiate(this.ItemMenuPrefab);
             this.ItemMenu.AddComponent<CloseWhenOutInteract>();
@@ -74,7 +74,7 @@ public class MyScenes : BaseScenePage
         {
             button.onClick.RemoveAllListeners();
         }
-        this.ItemMenu.transform.Find("BtnDelete").gameObject.GetComponent<Button>().onClick.AddListener((UnityAction)delegate
+        this.ItemMenu.transform.Find("BtnDelete").gameObject.GetComponent<Button>().onClick.AddListener(delegate
         {
             this.sceneProxy.DeleteScene(item.Data.id);
             // A scene's files sit in MyScene/<flag>; the folder is deleted recursively along with
@@ -90,7 +90,7 @@ public class MyScenes : BaseScenePage
             Object.DestroyImmediate(gameObject);
             this.EmptyTip.SetActive(this.ActiveItemCount() == 0);
         });
-        this.ItemMenu.transform.Find("BtnShare").gameObject.GetComponent<Button>().onClick.AddListener((UnityAction)delegate
+        this.ItemMenu.transform.Find("BtnShare").gameObject.GetComponent<Button>().onClick.AddListener(delegate
         {
             // Sharing is only tried when some network is reachable; otherwise an alert asks the
             // user to connect first.
@@ -99,7 +99,7 @@ public class MyScenes : BaseScenePage
                 // The share helper lives on the framework object until its share ends or fails;
                 // a new one is added for the next share.
                 SceneShareHelper sceneShareHelper = FrameWork.Instace.GetComponent<SceneShareHelper>();
-                if ((Object)sceneShareHelper == (Object)null)
+                if (sceneShareHelper == null)
                 {
                     sceneShareHelper = FrameWork.Instace.gameObject.AddComponent<SceneShareHelper>();
                 }
@@ -110,7 +110,7 @@ public class MyScenes : BaseScenePage
                 Alert.Create("请先连接上网络");
             }
         });
-        this.ItemMenu.transform.Find("BtnShareHistory").GetComponent<Button>().onClick.AddListener((UnityAction)delegate
+        this.ItemMenu.transform.Find("BtnShareHistory").GetComponent<Button>().onClick.AddListener(delegate
         {
             ShareHistory shareHistory = ModuleUtil.DisplayShareHistory();
             shareHistory.ListHistoryByScene(item.Data.id);

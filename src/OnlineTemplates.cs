@@ -72,7 +72,7 @@ public class OnlineTemplates : BaseScenePage
             {
                 item.BtnDownload.enabled = true;
                 item.BtnDownload.onClick.RemoveAllListeners();
-                item.BtnDownload.onClick.AddListener((UnityAction)delegate
+                item.BtnDownload.onClick.AddListener(delegate
                 {
                     // On a mobile-data connection the user must confirm before the download
                     // starts.

@@ -24,7 +24,7 @@ public class PersonalPDUploadHelper : MonoBehaviour
     {
         // Base64 image results from IOSAlbumCamera arrive here; OnDestroy removes the same
         // handler.
-        IOSAlbumCamera.Instance.CallBack_PickImage_With_Base64 += (Action<string>)OnPickImage;
+        IOSAlbumCamera.Instance.CallBack_PickImage_With_Base64 += OnPickImage;
     }
 
     public void SelectPicture()
@@ -44,9 +44,9 @@ public class PersonalPDUploadHelper : MonoBehaviour
 
     private void AndroidPickImage()
     {
-        NativeGallery.Permission permission = NativeGallery.GetImageFromGallery((NativeGallery.MediaPickCallback)delegate (string path)
+        NativeGallery.Permission permission = NativeGallery.GetImageFromGallery(delegate (string path)
         {
-            Debug.Log((object)("Image path: " + path));
+            Debug.Log("Image path: " + path);
             if (path != null)
             {
                 // Ticks are 100 ns each, so the debug lines below divide the elapsed ticks by
@@ -65,13 +65,13 @@ public class PersonalPDUploadHelper : MonoBehaviour
     {
         double startTime = Time.time;
         WWW imageLoader = new WWW("file://" + path);
-        yield return (object)imageLoader;
-        yield return (object)new WaitForSeconds(1f);
+        yield return imageLoader;
+        yield return new WaitForSeconds(1f);
         if (imageLoader != null && string.IsNullOrEmpty(imageLoader.error))
         {
-            Debug.Log((object)("获取Texture：" + (DateTime.Now.Ticks - startFadingTimep) / 10000));
+            Debug.Log("获取Texture：" + (DateTime.Now.Ticks - startFadingTimep) / 10000);
             ConfirmPDInfo(imageLoader.texture);
-            Debug.Log((object)("获取完Texture：" + (DateTime.Now.Ticks - startFadingTimep) / 10000));
+            Debug.Log("获取完Texture：" + (DateTime.Now.Ticks - startFadingTimep) / 10000);
             LoadingUtil.CloseSimleLoading(base.transform);
         }
     }
@@ -82,8 +82,8 @@ public class PersonalPDUploadHelper : MonoBehaviour
     /// </summary>
     private IEnumerator displayTexture()
     {
-        yield return new WaitUntil(() => (UnityEngine.Object)mTexture2D != (UnityEngine.Object)null);
-        Debug.Log((object)("用时load：" + (DateTime.Now.Ticks - startFadingTimep) / 10000));
+        yield return new WaitUntil(() => mTexture2D != null);
+        Debug.Log("用时load：" + (DateTime.Now.Ticks - startFadingTimep) / 10000);
         ConfirmPDInfo(mTexture2D);
         mTexture2D = null;
         LoadingUtil.CloseSimleLoading(base.transform);
@@ -113,7 +113,7 @@ public class PersonalPDUploadHelper : MonoBehaviour
         Task<int> read = fs.ReadAsync(mBuffer, 0, mBuffer.Length);
         yield return new WaitUntil(() => read.IsCompleted);
         fs.Close();
-        Debug.Log((object)("用时yield：" + (DateTime.Now.Ticks - startFadingTimep) / 10000));
+        Debug.Log("用时yield：" + (DateTime.Now.Ticks - startFadingTimep) / 10000);
         Loom.RunAsync(delegate
         {
             Thread thread = new Thread(loadTexture);
@@ -138,7 +138,7 @@ public class PersonalPDUploadHelper : MonoBehaviour
         editor.SetThumbImg(thumbTex);
         editor.WidthField.text = tex.width.ToString();
         editor.HeightField.text = tex.height.ToString();
-        editor.confirmCallback = (Action<LocalPDData>)delegate (LocalPDData data)
+        editor.confirmCallback = delegate (LocalPDData data)
         {
             AddPersonalProduct(tex, thumbTex, data);
             editor.Close();
@@ -177,7 +177,7 @@ public class PersonalPDUploadHelper : MonoBehaviour
 
     private void OnDestroy()
     {
-        IOSAlbumCamera.Instance.CallBack_PickImage_With_Base64 -= (Action<string>)OnPickImage;
+        IOSAlbumCamera.Instance.CallBack_PickImage_With_Base64 -= OnPickImage;
         Resources.UnloadUnusedAssets();
     }
 }

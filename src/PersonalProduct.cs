@@ -26,10 +26,10 @@ public class PersonalProduct : MonoBehaviour
 
     private void Start()
     {
-        BtnAdd.onClick.AddListener((UnityAction)delegate
+        BtnAdd.onClick.AddListener(delegate
         {
             // The helper is added once, on first use, and reused for later picks.
-            if ((UnityEngine.Object)helper == (UnityEngine.Object)null)
+            if (helper == null)
             {
                 helper = base.gameObject.AddComponent<PersonalPDUploadHelper>();
             }
@@ -37,7 +37,7 @@ public class PersonalProduct : MonoBehaviour
         });
         // Products saved later arrive through this callback, so each new one appears without
         // rebuilding the list.
-        PersonalPDProxy.instance.onAddCallback += (Action<LocalPDData>)AddItem;
+        PersonalPDProxy.instance.onAddCallback += AddItem;
         UpdateList();
     }
 
@@ -66,11 +66,11 @@ public class PersonalProduct : MonoBehaviour
         LocalPDData data = dataItem;
         pdItem.Label.text = dataItem.name;
         pdItem.LoadThumb(FileUtil.GetPersistantFileURL(dataItem.thumb));
-        pdItem.Btn.onClick.AddListener((UnityAction)delegate
+        pdItem.Btn.onClick.AddListener(delegate
         {
-            PureMVC.Patterns.Facade.Instance.SendNotification("inspectProduct", (object)dataItem);
+            PureMVC.Patterns.Facade.Instance.SendNotification("inspectProduct", dataItem);
         });
-        pdItem.BtnMenu.onClick.AddListener((UnityAction)delegate
+        pdItem.BtnMenu.onClick.AddListener(delegate
         {
             ShowMenu(pdItem.transform, data);
         });
@@ -79,7 +79,7 @@ public class PersonalProduct : MonoBehaviour
 
     private void ShowMenu(Transform item, LocalPDData dataItem)
     {
-        if ((UnityEngine.Object)menu == (UnityEngine.Object)null)
+        if (menu == null)
         {
             menu = UnityEngine.Object.Instantiate(MenuPrefab);
             menu.AddComponent<CloseWhenOutInteract>();
@@ -89,7 +89,7 @@ public class PersonalProduct : MonoBehaviour
         Button component = menu.transform.Find("BtnDelete").GetComponent<Button>();
         // Clears the previous item's delete handler so one tap deletes only this item.
         component.onClick.RemoveAllListeners();
-        component.onClick.AddListener((UnityAction)delegate
+        component.onClick.AddListener(delegate
         {
             PersonalPDProxy.instance.DeleteItem(dataItem.id);
             UnityEngine.Object.DestroyImmediate(item.gameObject);
@@ -108,7 +108,7 @@ public class PersonalProduct : MonoBehaviour
         {
             AllocUtil.DestroyTexture(Container.GetChild(i).gameObject.GetComponent<LocalPDItem>().Thumb.sprite, true);
         }
-        PersonalPDProxy.instance.onAddCallback -= (Action<LocalPDData>)AddItem;
+        PersonalPDProxy.instance.onAddCallback -= AddItem;
         Resources.UnloadUnusedAssets();
     }
 }

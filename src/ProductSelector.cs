@@ -43,7 +43,7 @@ public class ProductSelector : MonoBehaviour, ITextureSelector
             sortItem.PackData = pdData;
             sortItem.Label.text = pdData.name;
             sortItem.group = this.group;
-            sortItem.SelectionCallback = new Action<ProductSortData>(this.SortSelectionCallback);
+            sortItem.SelectionCallback = this.SortSelectionCallback;
             sortItem.LayoutChangeCallback = this.UpdateSortLayout;
             SortOfPack[pdData.local_id] = sortItem;
             SortTransList.Add(sortGo.transform as RectTransform);

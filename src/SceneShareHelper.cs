@@ -292,7 +292,7 @@ public class SceneShareHelper : MonoBehaviour
     {
         // For example, with six surface names and processIdx 3: 3 / 5 * 0.6 = 0.36. A half-sent
         // scene upload adds 0.15.
-        var progress = ((float)processIdx / (float)(MySceneData.surfaceNames.Length - 1)) * composeProgressWeight;
+        var progress = ((float)processIdx / (MySceneData.surfaceNames.Length - 1)) * composeProgressWeight;
 
         if (uploadRequest != null)
         {
