@@ -19,10 +19,10 @@ public class Alert : UIBase
     /// text is set afterwards.
     /// </summary>
     public static Alert Create(string message) {
-        var o = GameObject.Instantiate(AlertPrefab).GetComponent<Alert>() as Alert;
-        PopUpMgr.getInstance().PopUp(o.gameObject, true);
-        o.Message.text = message;
+        var alert = GameObject.Instantiate(AlertPrefab).GetComponent<Alert>();
+        PopUpMgr.getInstance().PopUp(alert.gameObject, true);
+        alert.Message.text = message;
 
-        return o;
+        return alert;
     }
 }

@@ -73,16 +73,16 @@ public class BaseScenePage : MonoBehaviour
 
     protected void FreeItemObjs()
     {
-        GameObject gameObject = null;
+        GameObject obj = null;
         // Walks backwards and only deactivates the children; pooled objects stay under
         // ItemContainer, so childCount still counts them and those already pooled are skipped.
-        for (int num = this.ItemContainer.childCount - 1; num > -1; num--)
+        for (int i = this.ItemContainer.childCount - 1; i > -1; i--)
         {
-            gameObject = this.ItemContainer.GetChild(num).gameObject;
-            gameObject.SetActive(false);
-            if (!this.ItemObjsPool.Contains(gameObject))
+            obj = this.ItemContainer.GetChild(i).gameObject;
+            obj.SetActive(false);
+            if (!this.ItemObjsPool.Contains(obj))
             {
-                this.ItemObjsPool.Add(gameObject);
+                this.ItemObjsPool.Add(obj);
             }
         }
     }
@@ -109,17 +109,17 @@ public class BaseScenePage : MonoBehaviour
     /// </summary>
     protected GameObject GetItemObj()
     {
-        GameObject gameObject = null;
+        GameObject obj = null;
         if (this.ItemObjsPool.Count > 0)
         {
-            gameObject = this.ItemObjsPool[this.ItemObjsPool.Count - 1];
+            obj = this.ItemObjsPool[this.ItemObjsPool.Count - 1];
             this.ItemObjsPool.RemoveAt(this.ItemObjsPool.Count - 1);
-            gameObject.SetActive(true);
+            obj.SetActive(true);
         }
         else
         {
-            gameObject = Object.Instantiate(this.ItemPrefab, this.ItemContainer, false);
+            obj = Object.Instantiate(this.ItemPrefab, this.ItemContainer, false);
         }
-        return gameObject;
+        return obj;
     }
 }

@@ -51,8 +51,7 @@ public class BaseTileItem : MonoBehaviour
             else
             {
                 this.isEmbedTexture = false;
-                Sprite sprite = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
-                this.Thumb.sprite = sprite;
+                this.Thumb.sprite = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
             }
             loader.Dispose();
         }

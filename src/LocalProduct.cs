@@ -29,11 +29,11 @@ public class LocalProduct : MonoBehaviour {
         if(idx == PackPageIdx)
         {
             var packPage = page.GetComponent<LocalPDPacks>();
-            packPage.BrowsePackCallback = (packId)=>{
+            packPage.BrowsePackCallback = (localId)=>{
                 // The page is shown before BrowsePack so that the page is created and its
                 // PageInitCallback has run.
                 switchHelper.SwitchPage(PDListPageIdx);
-                switchHelper.GetPage(PDListPageIdx).GetComponent<LocalProductList>().BrowsePack(packId);
+                switchHelper.GetPage(PDListPageIdx).GetComponent<LocalProductList>().BrowsePack(localId);
             };
         }
         else if(idx == PDListPageIdx)

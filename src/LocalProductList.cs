@@ -80,11 +80,11 @@ public class LocalProductList : MonoBehaviour {
         lastExpandedSortPackId = localId;
     }
 
-    public void BrowsePack(int packId)
+    public void BrowsePack(int localId)
     {
-        if(SortOfPack.ContainsKey(packId))
+        if(SortOfPack.ContainsKey(localId))
         {
-            SortOfPack[packId].SelectFirst();
+            SortOfPack[localId].SelectFirst();
         }
     }
 

@@ -23,7 +23,7 @@ public class MainMediator : MediatorBehaviour
     GameObject ObjProductInspector;
     GameObject ObjSceneEditor;
     GameObject ObjSceneViewer;
-    GameObject CustomerEditor;
+    GameObject ObjCustomerEditor;
 
     /// <summary>
     /// The framework statics must be set before any view uses them, so this runs in Awake, ahead of
@@ -239,9 +239,9 @@ public class MainMediator : MediatorBehaviour
             ObjSceneViewer = GameObject.Instantiate<GameObject>(Resources.Load<GameObject>("SceneView/SceneViewer"), this.transform.parent, false);
         }
         // The exit callback is assigned after LoadScene, unlike in the editor path.
-        SceneViewer mediator = ObjSceneViewer.GetComponent<SceneViewer>();
-        mediator.LoadScene(data);
-				mediator.ExitCallback = OnExitView;
+        SceneViewer viewer = ObjSceneViewer.GetComponent<SceneViewer>();
+        viewer.LoadScene(data);
+				viewer.ExitCallback = OnExitView;
     }
 
     private void OnExitView()
@@ -258,11 +258,11 @@ public class MainMediator : MediatorBehaviour
     /// </summary>
     void EditCustomer(CustomerData data = null)
     {
-        if (CustomerEditor == null)
+        if (ObjCustomerEditor == null)
         {
-            CustomerEditor = GameObject.Instantiate<GameObject>(Resources.Load<GameObject>("Tabs/Customers/CustomerEditor"));
-            PopUpMgr.getInstance().PopUp(CustomerEditor);
-            CustomerEditor editor = CustomerEditor.GetComponent<CustomerEditor>();
+            ObjCustomerEditor = GameObject.Instantiate<GameObject>(Resources.Load<GameObject>("Tabs/Customers/CustomerEditor"));
+            PopUpMgr.getInstance().PopUp(ObjCustomerEditor);
+            CustomerEditor editor = ObjCustomerEditor.GetComponent<CustomerEditor>();
             editor.Data = data;
         }
     }

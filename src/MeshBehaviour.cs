@@ -183,7 +183,6 @@ public class MeshBehaviour : MonoBehaviour, IBeginDragHandler, IDragHandler
 
     void ChangeRectY(float _changeRectY)
     {
-        Transform transform = GetComponent<Transform>();
         Vector3 pos = transform.position;
         pos.y += (_changeRectY);
         transform.position = pos;
@@ -229,8 +228,7 @@ public class MeshBehaviour : MonoBehaviour, IBeginDragHandler, IDragHandler
         {
             UVRotate(newUV[i], width, height, degree, ref realUV[i]);
         }
-        var tmpTexture = material.mainTexture;
-        material.mainTexture = tmpTexture;
+        material.mainTexture = material.mainTexture;
         mesh.uv = realUV;
     }
 
@@ -274,18 +272,17 @@ public class MeshBehaviour : MonoBehaviour, IBeginDragHandler, IDragHandler
         // Pieces and surfaces with no known size get no rotation; the angle also needs vertices 0
         // and 1 to form an edge.
         if (gameObject.tag == "Piece" || width == 0 || height == 0) return 0.0f;//独立片不旋转
-        Vector2 wDirectionV3 = new Vector2(0, 0);
+        Vector2 meshEdge = new Vector2(0, 0);
 
-        wDirectionV3.x = -(mesh.vertices[1].x - mesh.vertices[0].x);
-        wDirectionV3.y = mesh.vertices[1].y - mesh.vertices[0].y;
-        Vector2 wdv = wDirectionV3;
-        Vector2 ddd = (mesh.uv[1] - mesh.uv[0]);
-        ddd.x *= width;
-        ddd.y *= height;
+        meshEdge.x = -(mesh.vertices[1].x - mesh.vertices[0].x);
+        meshEdge.y = mesh.vertices[1].y - mesh.vertices[0].y;
+        Vector2 uvEdge = (mesh.uv[1] - mesh.uv[0]);
+        uvEdge.x *= width;
+        uvEdge.y *= height;
         // The result is the angle of the first mesh edge minus the angle of the same edge in pixel
         // space, in degrees. Atan covers only half a turn, so edges pointing opposite ways give
         // the same angle.
-        return (Mathf.Atan(wdv.y / wdv.x) - Mathf.Atan(ddd.y / ddd.x)) / Mathf.PI * 180.0f;
+        return (Mathf.Atan(meshEdge.y / meshEdge.x) - Mathf.Atan(uvEdge.y / uvEdge.x)) / Mathf.PI * 180.0f;
     }
 
     void ChangeTextures(Texture targetTexture)
@@ -476,7 +473,7 @@ public class MeshBehaviour : MonoBehaviour, IBeginDragHandler, IDragHandler
                     return;
                 }
 
-                if ((gameObject.tag == "Piece") && (classify_model == 0))
+                if ((gameObject.tag == "Piece") && (classify_model == FenmeLix.Classify_Model.all))
                 {
                     UVSmart(mesh.vertices, mesh.vertices, -width, height, ref newUV);
                     for (int i = 0; i < newUV.Length; i++)
@@ -839,15 +836,15 @@ public class MeshBehaviour : MonoBehaviour, IBeginDragHandler, IDragHandler
         }
     }
 
-    private bool UVRotate(Vector2 srt, int width, int height, float degree, ref Vector2 dst)
+    private bool UVRotate(Vector2 src, int width, int height, float degree, ref Vector2 dst)
     {
         bool successful = false;
 
         float rad = degree * Mathf.PI / 180;
         // Scaling by width and height before turning and dividing after rotates the pattern in
         // pixel space, so non-square images keep their shape.
-        dst.x = ((Mathf.Cos(rad) * srt.x * width) - (Mathf.Sin(rad) * srt.y * height)) / width;
-        dst.y = ((Mathf.Sin(rad) * srt.x * width) + (Mathf.Cos(rad) * srt.y * height)) / height;
+        dst.x = ((Mathf.Cos(rad) * src.x * width) - (Mathf.Sin(rad) * src.y * height)) / width;
+        dst.y = ((Mathf.Sin(rad) * src.x * width) + (Mathf.Cos(rad) * src.y * height)) / height;
   
         return successful;
     }
@@ -860,12 +857,12 @@ public class MeshBehaviour : MonoBehaviour, IBeginDragHandler, IDragHandler
         degree += 45;
         degree %= 360;
 
-        Vector2[] oldUV = mesh.uv;
-        for (int i = 0; i < oldUV.Length; i++)
+        Vector2[] currentUV = mesh.uv;
+        for (int i = 0; i < currentUV.Length; i++)
         {
             float rad = (float)(45 * Math.PI / 180);
-            realUV[i].x = ((Mathf.Cos(rad) * oldUV[i].x * width) - (Mathf.Sin(rad) * oldUV[i].y * height)) / width;
-            realUV[i].y = ((Mathf.Sin(rad) * oldUV[i].x * width) + (Mathf.Cos(rad) * oldUV[i].y * height)) / height;
+            realUV[i].x = ((Mathf.Cos(rad) * currentUV[i].x * width) - (Mathf.Sin(rad) * currentUV[i].y * height)) / width;
+            realUV[i].y = ((Mathf.Sin(rad) * currentUV[i].x * width) + (Mathf.Cos(rad) * currentUV[i].y * height)) / height;
         }
         mesh.uv = realUV;
     }
@@ -889,11 +886,10 @@ public class MeshBehaviour : MonoBehaviour, IBeginDragHandler, IDragHandler
 
     public void MoveObj(Vector3 Value)
     {
-        GameObject _obj = base.gameObject;
-        Transform _t = _obj.transform.parent;
+        Transform parent = transform.parent;
         // The part of the move along the parent's facing direction is taken off, so the parent
         // slides only within its own plane.
-        _t.localPosition = _t.localPosition + (Value - new Vector3(Value.x * Mathf.Abs(base.transform.parent.forward.x), Value.y * Mathf.Abs(base.transform.parent.forward.y), Value.z * Mathf.Abs(base.transform.parent.forward.z)));
+        parent.localPosition = parent.localPosition + (Value - new Vector3(Value.x * Mathf.Abs(parent.forward.x), Value.y * Mathf.Abs(parent.forward.y), Value.z * Mathf.Abs(parent.forward.z)));
     }
 
     public void OnBeginDrag(PointerEventData data)

@@ -29,11 +29,10 @@ public class MyPatternSelector : MonoBehaviour, ITextureSelector
             var item = go.GetComponent<TextureItem>();
             item.data = data;
             item.LoadThumb(FileUtil.GetPersistantFileURL(data.thumb));
-            var itemRef = data;
             item.SelectCallback = delegate ()
             {
                 if (TextureSelectCallback != null)
-                    TextureSelectCallback(itemRef);
+                    TextureSelectCallback(data);
                 if (this.ClickToLoadTexture)
                     Facade.Instance.SendNotification("selectTextureData", data);
             };

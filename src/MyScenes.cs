@@ -84,10 +84,9 @@ public class MyScenes : BaseScenePage
             {
                 Directory.Delete(directoryInfo.FullName, true);
             }
-            GameObject gameObject = item.gameObject;
             // DestroyImmediate, so the count below no longer includes this item; inactive pooled
             // tiles are not counted.
-            Object.DestroyImmediate(gameObject);
+            Object.DestroyImmediate(item.gameObject);
             this.EmptyTip.SetActive(this.ActiveItemCount() == 0);
         });
         this.ItemMenu.transform.Find("BtnShare").gameObject.GetComponent<Button>().onClick.AddListener(delegate

@@ -123,37 +123,37 @@ public class OnlineTemplates : BaseScenePage
     {
         if (this.ItemDic.ContainsKey(id))
         {
-            OnlineTemplateItem onlineTemplateItem = this.ItemDic[id];
-            OnlineSceneTPData data = onlineTemplateItem.Data;
-            string text = StringUtil.LimitCharCount(data.name, 18);
+            OnlineTemplateItem item = this.ItemDic[id];
+            OnlineSceneTPData data = item.Data;
+            string shortName = StringUtil.LimitCharCount(data.name, 18);
             // A pooled tile may keep the guest label's smaller font, so the prefab's size comes back first.
-            onlineTemplateItem.Label.fontSize = this.ItemPrefab.GetComponent<OnlineTemplateItem>().Label.fontSize;
+            item.Label.fontSize = this.ItemPrefab.GetComponent<OnlineTemplateItem>().Label.fontSize;
             // Label priority is downloading first, then update available or downloaded, then
             // guest-blocked, then the plain name.
             if (this.downloadProxy.IsCurrentlyDownloading(id))
             {
-                onlineTemplateItem.Label.text = text + Languages.ONLINE_TP_LABEL_DOWNLOADING;
+                item.Label.text = shortName + Languages.ONLINE_TP_LABEL_DOWNLOADING;
             }
             else if (this.LocalTPDic.ContainsKey(id))
             {
                 if (this.LocalTPDic[id].version != data.version)
                 {
-                    onlineTemplateItem.Label.text = text + Languages.ONLINE_TP_LABEL_UPDATEABLE;
+                    item.Label.text = shortName + Languages.ONLINE_TP_LABEL_UPDATEABLE;
                 }
                 else
                 {
-                    onlineTemplateItem.Label.text = text + Languages.ONLINE_TP_LABEL_DOWNLOADED;
+                    item.Label.text = shortName + Languages.ONLINE_TP_LABEL_DOWNLOADED;
                 }
             }
             else if (this.isGuestForbiden(data))
             {
-                onlineTemplateItem.Label.text = text + Languages.ONLINE_TP_LABEL_GUEST_UNUSEABLE;
+                item.Label.text = shortName + Languages.ONLINE_TP_LABEL_GUEST_UNUSEABLE;
                 // The guest label is longer, so it uses a smaller font.
-                onlineTemplateItem.Label.fontSize = 20;
+                item.Label.fontSize = 20;
             }
             else
             {
-                onlineTemplateItem.Label.text = text;
+                item.Label.text = shortName;
             }
         }
     }
@@ -162,9 +162,9 @@ public class OnlineTemplates : BaseScenePage
     {
         if (this.IDToCheckLabelUpdate.Count > 0)
         {
-            foreach (int item in this.IDToCheckLabelUpdate)
+            foreach (int id in this.IDToCheckLabelUpdate)
             {
-                this.UpdateItemLabel(item);
+                this.UpdateItemLabel(id);
             }
             // Cleared after the loop, because clearing it during the loop would break the foreach.
             this.IDToCheckLabelUpdate.Clear();

@@ -65,7 +65,6 @@ public class PanoramaSceneSave : MonoBehaviour
         // the six images join without gaps or overlap.
         panoCamera.aspect = 1;
         panoCamera.fieldOfView = 90;
-        var renderType = panoCamera.renderingPath;
         panoCamera.renderingPath = RenderingPath.DeferredLighting;
 
         ProcessIdx = 0;
@@ -113,7 +112,6 @@ public class PanoramaSceneSave : MonoBehaviour
 
         var filePath = SaveFolderName + "/" + Names[ProcessIdx] + ".jpg";
         filePath = FileUtil.GetPersistantFilePath(filePath);
-        var info = new FileInfo(filePath);
         File.WriteAllBytes(filePath, bytes);
 
         ProcessIdx++;

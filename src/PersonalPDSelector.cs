@@ -53,11 +53,10 @@ public class PersonalPDSelector : MonoBehaviour, ITextureSelector
         item.data = data;
         item.LabelField.text = data.name;
         item.LoadThumb(FileUtil.GetPersistantFileURL(data.thumb));
-        var itemRef = data;
         item.SelectCallback = delegate ()
         {
             if (TextureSelectCallback != null)
-                TextureSelectCallback(itemRef);
+                TextureSelectCallback(data);
             if (this.ClickToLoadTexture)
                 Facade.Instance.SendNotification("selectTextureData", data);
         };

@@ -14,7 +14,7 @@ using UnityEngine.UI;
 /// </summary>
 public class PersonalPDUploadHelper : MonoBehaviour
 {
-    private long startFadingTimep;
+    private long pickStartTicks;
 
     private byte[] mBuffer;
 
@@ -51,7 +51,7 @@ public class PersonalPDUploadHelper : MonoBehaviour
             {
                 // Ticks are 100 ns each, so the debug lines below divide the elapsed ticks by
                 // 10000 to log milliseconds.
-                startFadingTimep = DateTime.Now.Ticks;
+                pickStartTicks = DateTime.Now.Ticks;
                 LoadingUtil.ShowSimpleLoading(base.transform as RectTransform, 1f);
                 StartCoroutine(LoadTextureFromFile(path));
                 // Runs at the same time as the file load; displayTexture waits until the decoded
@@ -63,15 +63,14 @@ public class PersonalPDUploadHelper : MonoBehaviour
 
     private IEnumerator LoadTexture(string path)
     {
-        double startTime = Time.time;
         WWW imageLoader = new WWW("file://" + path);
         yield return imageLoader;
         yield return new WaitForSeconds(1f);
         if (imageLoader != null && string.IsNullOrEmpty(imageLoader.error))
         {
-            Debug.Log("获取Texture：" + (DateTime.Now.Ticks - startFadingTimep) / 10000);
+            Debug.Log("获取Texture：" + (DateTime.Now.Ticks - pickStartTicks) / 10000);
             ConfirmPDInfo(imageLoader.texture);
-            Debug.Log("获取完Texture：" + (DateTime.Now.Ticks - startFadingTimep) / 10000);
+            Debug.Log("获取完Texture：" + (DateTime.Now.Ticks - pickStartTicks) / 10000);
             LoadingUtil.CloseSimleLoading(base.transform);
         }
     }
@@ -83,7 +82,7 @@ public class PersonalPDUploadHelper : MonoBehaviour
     private IEnumerator displayTexture()
     {
         yield return new WaitUntil(() => mTexture2D != null);
-        Debug.Log("用时load：" + (DateTime.Now.Ticks - startFadingTimep) / 10000);
+        Debug.Log("用时load：" + (DateTime.Now.Ticks - pickStartTicks) / 10000);
         ConfirmPDInfo(mTexture2D);
         mTexture2D = null;
         LoadingUtil.CloseSimleLoading(base.transform);
@@ -93,15 +92,15 @@ public class PersonalPDUploadHelper : MonoBehaviour
     /// Texture2D.LoadImage must run on the main thread, so the decode is queued there even when
     /// this is called from a worker thread.
     /// </summary>
-    private void loadTexture()
+    private void DecodeBufferOnMainThread()
     {
         Loom.QueueOnMainThread((Action<object>)delegate
         {
             // The 2x2 size is only a placeholder; LoadImage resizes the texture to the decoded
             // image.
-            Texture2D texture2D = new Texture2D(2, 2, TextureFormat.RGBA32, true);
-            texture2D.LoadImage(mBuffer);
-            mTexture2D = texture2D;
+            Texture2D tex = new Texture2D(2, 2, TextureFormat.RGBA32, true);
+            tex.LoadImage(mBuffer);
+            mTexture2D = tex;
         }, null);
     }
 
@@ -113,10 +112,10 @@ public class PersonalPDUploadHelper : MonoBehaviour
         Task<int> read = fs.ReadAsync(mBuffer, 0, mBuffer.Length);
         yield return new WaitUntil(() => read.IsCompleted);
         fs.Close();
-        Debug.Log("用时yield：" + (DateTime.Now.Ticks - startFadingTimep) / 10000);
+        Debug.Log("用时yield：" + (DateTime.Now.Ticks - pickStartTicks) / 10000);
         Loom.RunAsync(delegate
         {
-            Thread thread = new Thread(loadTexture);
+            Thread thread = new Thread(DecodeBufferOnMainThread);
             thread.Start();
         });
     }

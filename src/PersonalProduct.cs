@@ -60,10 +60,8 @@ public class PersonalProduct : MonoBehaviour
 
     private void AddItem(LocalPDData dataItem)
     {
-        GameObject gameObject = UnityEngine.Object.Instantiate(ItemPrefab, Container);
-        PersonalPDItem pdItem = gameObject.GetComponent<PersonalPDItem>();
-        // Local copy captured by the menu closure.
-        LocalPDData data = dataItem;
+        GameObject go = UnityEngine.Object.Instantiate(ItemPrefab, Container);
+        PersonalPDItem pdItem = go.GetComponent<PersonalPDItem>();
         pdItem.Label.text = dataItem.name;
         pdItem.LoadThumb(FileUtil.GetPersistantFileURL(dataItem.thumb));
         pdItem.Btn.onClick.AddListener(delegate
@@ -72,7 +70,7 @@ public class PersonalProduct : MonoBehaviour
         });
         pdItem.BtnMenu.onClick.AddListener(delegate
         {
-            ShowMenu(pdItem.transform, data);
+            ShowMenu(pdItem.transform, dataItem);
         });
         EmptyTip.SetActive(false);
     }
@@ -86,10 +84,10 @@ public class PersonalProduct : MonoBehaviour
         }
         // A single menu object is moved under whichever item was tapped.
         menu.transform.SetParent(item.transform, false);
-        Button component = menu.transform.Find("BtnDelete").GetComponent<Button>();
+        Button btnDelete = menu.transform.Find("BtnDelete").GetComponent<Button>();
         // Clears the previous item's delete handler so one tap deletes only this item.
-        component.onClick.RemoveAllListeners();
-        component.onClick.AddListener(delegate
+        btnDelete.onClick.RemoveAllListeners();
+        btnDelete.onClick.AddListener(delegate
         {
             PersonalPDProxy.instance.DeleteItem(dataItem.id);
             UnityEngine.Object.DestroyImmediate(item.gameObject);

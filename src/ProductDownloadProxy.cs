@@ -47,14 +47,14 @@ public class ProductDownloadProxy : Proxy {
                     if (IsPathInsideDataFolder(data.thumb)) {
                         FileUtil.SaveFile(FileUtil.GetPersistantFilePath(data.thumb), request.downloadHandler.data);
                     }
-                    UnityWebRequest req2 = UnityWebRequest.Get(Config.WebHost + GetPackClassJsonURI(data.pack_id));
+                    UnityWebRequest classJsonReq = UnityWebRequest.Get(Config.WebHost + GetPackClassJsonURI(data.pack_id));
                     DownloadTaskMgr.UpdateProgress(cookie, 0.6f);
-                    DownloadFile(req2, (classReq) => {
+                    DownloadFile(classJsonReq, (classReq) => {
                         if (HttpUtil.IsRequestSuccess(classReq)) {
                             UpdatePackClassDB(data.pack_id, classReq.downloadHandler.text);
-                            UnityWebRequest req3 = UnityWebRequest.Get(Config.WebHost + GetProductListJsonURI(data.pack_id));
+                            UnityWebRequest listJsonReq = UnityWebRequest.Get(Config.WebHost + GetProductListJsonURI(data.pack_id));
                             DownloadTaskMgr.UpdateProgress(cookie, 0.9f);
-                            DownloadFile(req3, (listReq) => {
+                            DownloadFile(listJsonReq, (listReq) => {
                                 // A failed list request cancels the task, as the two before it do.
                                 if (!HttpUtil.IsRequestSuccess(listReq)) {
                                     CancelDownload(data.pack_id);
@@ -295,9 +295,9 @@ public class ProductDownloadProxy : Proxy {
         return TaskDic.ContainsKey(packId);
     }
 
-    public void UnmarkDownloadedItem(int templateId) {
-        if (DownloadedMark.ContainsKey(templateId)) {
-            DownloadedMark.Remove(templateId);
+    public void UnmarkDownloadedItem(int packId) {
+        if (DownloadedMark.ContainsKey(packId)) {
+            DownloadedMark.Remove(packId);
         }
     }
 }

@@ -59,8 +59,7 @@ public class ProductInspector : UIBase
             AllocUtil.DestroyTexture(this.PDImage.sprite, true);
             // Each read of loader.texture makes a new texture, so it is read once.
             Texture2D texture = loader.texture;
-            Sprite sprite = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
-            this.PDImage.sprite = sprite;
+            this.PDImage.sprite = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
         }
         loader.Dispose();
     }

@@ -63,8 +63,7 @@ public class ProductProxy : Proxy {
         }
         SqliteDataReader reader = db.ExecuteQuery(sql);
         List<LocalPDPackData> list = new List<LocalPDPackData>();
-        int intV = 0; 
-        Type intType = intV.GetType();
+        Type intType = typeof(int);
         while (reader.Read()) {
             LocalPDPackData item = new LocalPDPackData();
             foreach (string propName in LocalPDPackPropNames) {

@@ -37,15 +37,15 @@ public class ProductSelector : MonoBehaviour, ITextureSelector
         SortTransList = new List<RectTransform>();
         for (var i = 0; i < list.Count; ++i)
         {
-            var pdData = list[i];
+            var packData = list[i];
             var sortGo = GameObject.Instantiate(PackSortComPrefab, SortContainer, false);
             var sortItem = sortGo.GetComponent<LocalPDPackSort>();
-            sortItem.PackData = pdData;
-            sortItem.Label.text = pdData.name;
+            sortItem.PackData = packData;
+            sortItem.Label.text = packData.name;
             sortItem.group = this.group;
             sortItem.SelectionCallback = this.SortSelectionCallback;
             sortItem.LayoutChangeCallback = this.UpdateSortLayout;
-            SortOfPack[pdData.local_id] = sortItem;
+            SortOfPack[packData.local_id] = sortItem;
             SortTransList.Add(sortGo.transform as RectTransform);
         }
 
@@ -91,11 +91,10 @@ public class ProductSelector : MonoBehaviour, ITextureSelector
             item.data = pdData;
             item.LabelField.text = pdData.name;
             item.LoadThumb(FileUtil.GetPersistantFileURL(pdData.thumb));
-            var itemRef = pdData;
             item.SelectCallback = delegate ()
             {
                 if (TextureSelectCallback != null)
-                    TextureSelectCallback(itemRef);
+                    TextureSelectCallback(pdData);
                 if (this.ClickToLoadTexture)
                     Facade.Instance.SendNotification("selectTextureData", pdData);
             };
@@ -111,20 +110,20 @@ public class ProductSelector : MonoBehaviour, ITextureSelector
     /// </summary>
     void UpdateSortLayout()
     {
-        RectTransform pipTrans = null, curTrans = null;
+        RectTransform prevTrans = null, curTrans = null;
         var pos = Vector2.zero;
         var space = 4f;
         var totalHeight = 0f;
         for (var i = 1; i < SortTransList.Count; ++i)
         {
             curTrans = SortTransList[i];
-            pipTrans = SortTransList[i - 1];
+            prevTrans = SortTransList[i - 1];
             pos = curTrans.anchoredPosition;
             // Each item's top sits below the previous item's bottom; a previous item at y 0 with
             // height 30 puts the next at y -34.
-            pos.y = pipTrans.anchoredPosition.y - pipTrans.rect.height - space;
+            pos.y = prevTrans.anchoredPosition.y - prevTrans.rect.height - space;
             curTrans.anchoredPosition = pos;
-            totalHeight += pipTrans.rect.height;
+            totalHeight += prevTrans.rect.height;
         }
         if (SortTransList.Count > 0)
         {

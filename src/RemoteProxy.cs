@@ -89,23 +89,23 @@ public class RemoteProxy<T> : Proxy where T : IRemoteData {
         };
         HttpUtil.Send(API, postData, (int reqId, UnityWebRequest request) => {
             bool succ = false;
-            T cusData = default(T);
+            T itemData = default(T);
             try {
                 JObject obj = JObject.Parse(request.downloadHandler.text);
                 succ = IsSucc(obj);
                 if (succ) {
-                    cusData = GetCusData(obj);
-                    if (cusData != null) {
-                        DataList.Add(cusData);
+                    itemData = GetItemData(obj);
+                    if (itemData != null) {
+                        DataList.Add(itemData);
                         if (addedNoteName != null) {
-                            SendNotification(addedNoteName, cusData);
+                            SendNotification(addedNoteName, itemData);
                         }
                     }
                 }
             } catch {
             }
             if (callback != null) {
-                callback(succ, cusData);
+                callback(succ, itemData);
             }
         });
     }
@@ -121,23 +121,23 @@ public class RemoteProxy<T> : Proxy where T : IRemoteData {
         };
         HttpUtil.Send(API, postData, (int reqId, UnityWebRequest request) => {
             bool succ = false;
-            T cusData = default(T);
+            T itemData = default(T);
             try {
                 JObject obj = JObject.Parse(request.downloadHandler.text);
                 succ = IsSucc(obj);
                 if (succ) {
-                    cusData = GetCusData(obj);
-                    if (cusData != null) {
-                        UpdateLocal(cusData);
+                    itemData = GetItemData(obj);
+                    if (itemData != null) {
+                        UpdateLocal(itemData);
                         if (modifiedNoteName != null) {
-                            SendNotification(modifiedNoteName, cusData);
+                            SendNotification(modifiedNoteName, itemData);
                         }
                     }
                 }
             } catch {
             }
             if (callback != null) {
-                callback(succ, cusData);
+                callback(succ, itemData);
             }
         });
     }
@@ -218,7 +218,7 @@ public class RemoteProxy<T> : Proxy where T : IRemoteData {
     /// <summary>
     /// 从反回的结果中获取数据
     /// </summary>
-    static T GetCusData(JObject obj) {
+    static T GetItemData(JObject obj) {
         JToken token = null;
         // A reply without data yields default(T), which callers treat as nothing to add or update.
         return obj.TryGetValue("data", out token) ? token.ToObject<T>() : default(T);

@@ -128,8 +128,7 @@ public class SceneProxy : Proxy {
         }
         SqliteDataReader data = dbHelper.ExecuteQuery(sql);
         List<LocalSceneTPData> arr = new List<LocalSceneTPData>();
-        int x = 0;
-        Type int32Type = x.GetType();
+        Type int32Type = typeof(int);
         while (data.Read()) {
             LocalSceneTPData tp = new LocalSceneTPData();
             foreach (string propName in LocalTPPropNames) {
@@ -203,10 +202,10 @@ public class SceneProxy : Proxy {
     /// the local query.
     /// </summary>
     private void _FilterOnlineTemplates(Dictionary<string, int> filters, Action<List<OnlineSceneTPData>> callback) {
-        Dictionary<string, int> filtersV1 = new Dictionary<string, int>();
+        Dictionary<string, int> activeFilters = new Dictionary<string, int>();
         foreach (var one in filters) {
             if (one.Value != 0) {
-                filtersV1.Add(one.Key, one.Value);
+                activeFilters.Add(one.Key, one.Value);
             }
         }
         Type onlineSceneType = Type.GetType("OnlineSceneTPData");
@@ -220,7 +219,7 @@ public class SceneProxy : Proxy {
             // are dropped.
             cur.model = cur.model_android;
             pass = true;
-            foreach (var one in filtersV1) {
+            foreach (var one in activeFilters) {
                 if ((int)onlineSceneType.GetProperty(one.Key).GetValue(cur) != one.Value) {
                     pass = false;
                     break;

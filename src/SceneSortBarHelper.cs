@@ -69,9 +69,8 @@ public class SceneSortBarHelper
                         }
                         else
                         {
-                            var sl = new List<Dropdown.OptionData>(); ;
-                            selecterListDataDic[cls.parent] = sl;
-                            selectDataList = sl;
+                            selectDataList = new List<Dropdown.OptionData>();
+                            selecterListDataDic[cls.parent] = selectDataList;
 
                             // 添加“全部”选项
                             selectDataList.Add(new Dropdown.OptionData(Languages.SELECTOR_LABEL_ALL));
@@ -159,9 +158,9 @@ public class SceneSortBarHelper
         selector.AddOptions(dataList);
         // Every selection change fires FilterChangeCallback. Callers read the new values through
         // GetSortFilter.
-        selector.onValueChanged.AddListener((arg0) =>
+        selector.onValueChanged.AddListener((index) =>
         {
-            Debug.Log(arg0);
+            Debug.Log(index);
 
             if (FilterChangeCallback != null)
             {

@@ -47,15 +47,15 @@ public class SceneTemplateDownloadProxy : Proxy {
             return;
         }
         if (!TaskDic.ContainsKey(data.id)) {
-            UnityWebRequest ModelRequest = UnityWebRequest.Get(Config.WebHost + data.model);
-            UnityWebRequest ThumbRequest = UnityWebRequest.Get(Config.WebHost + data.thumb);
+            UnityWebRequest modelRequest = UnityWebRequest.Get(Config.WebHost + data.model);
+            UnityWebRequest thumbRequest = UnityWebRequest.Get(Config.WebHost + data.thumb);
             // Only the model request is shown to the download manager, so progress reflects the
             // model file.
-            int cookie = DownloadTaskMgr.Add("下载场景(" + data.name + ")", ModelRequest);
-            Task task = new Task() { ModelRequest = ModelRequest, ThumbRequest = ThumbRequest, cookie = cookie };
+            int cookie = DownloadTaskMgr.Add("下载场景(" + data.name + ")", modelRequest);
+            Task task = new Task() { ModelRequest = modelRequest, ThumbRequest = thumbRequest, cookie = cookie };
             TaskDic[data.id] = task;
-            _Download(ModelRequest, data.model, data);
-            _Download(ThumbRequest, data.thumb, data);
+            _Download(modelRequest, data.model, data);
+            _Download(thumbRequest, data.thumb, data);
         }
     }
 

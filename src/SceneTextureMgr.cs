@@ -39,7 +39,7 @@ public static class SceneTextureMgr
 
     public static Texture2D GetTexture(string fileURI)
     {
-        if(textureCache.ContainsKey(fileURI)==true)
+        if(textureCache.ContainsKey(fileURI))
             return textureCache[fileURI];
         else
             return null;
@@ -112,8 +112,7 @@ public static class SceneTextureMgr
                 {
                     if(textureCache.ContainsKey(textureFileURI))
                     {
-                        Texture2D cache = textureCache[textureFileURI];
-                        GameObject.Destroy(cache);
+                        GameObject.Destroy(textureCache[textureFileURI]);
                         textureCache.Remove(textureFileURI);
                         
                         Resources.UnloadUnusedAssets();

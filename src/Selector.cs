@@ -27,13 +27,13 @@ public class Selector : MonoBehaviour {
         Btn.onClick.AddListener(()=>{
             
             if (DataList != null && DataList.Count > 0 && selectorList == null){
-                RectTransform LT = this.transform as RectTransform;
-                Rect LTWP = LT.rect;
+                RectTransform rectTransform = this.transform as RectTransform;
+                Rect worldRect = rectTransform.rect;
                 
-                LTWP.x += transform.position.x;
-                LTWP.y += transform.position.y;
+                worldRect.x += transform.position.x;
+                worldRect.y += transform.position.y;
                 GameObject go = Object.Instantiate(SelectorListPrefab, UILayers.UpOverPopupLayer, false);
-                go.transform.position = new Vector2(LTWP.x, LTWP.y);
+                go.transform.position = new Vector2(worldRect.x, worldRect.y);
                 selectorList = go.GetComponent<SelectorList>();
                 selectorList.SetList(DataList);
                 selectorList.SelectChangeCallback = SelectChangeCallback;

@@ -7,10 +7,10 @@ public class SelectorList : MonoBehaviour {
     public Transform Container;
     
     public System.Action<ItemData> SelectChangeCallback;
-    ToggleGroup ToggleGroup;
+    ToggleGroup toggleGroup;
     // Use this for initialization
     void Awake () {
-        ToggleGroup = gameObject.AddComponent<ToggleGroup>();
+        toggleGroup = gameObject.AddComponent<ToggleGroup>();
     }
 
     int SelectedIdx = -1;
@@ -31,7 +31,7 @@ public class SelectorList : MonoBehaviour {
                 SelectedIdx = i;
             }
 
-            toggle.group = ToggleGroup;
+            toggle.group = toggleGroup;
             toggle.onValueChanged.AddListener((bool isOn) => {
                 item.Selected = isOn;
                 if (isOn && SelectedIdx != item.Idx){

@@ -23,19 +23,19 @@ public class TabToggle : MonoBehaviour
 
     public void AddTab(string label, string prefabPath, string flag, bool setIsOn = false) {
         GameObject go = GameObject.Instantiate(TogglePrefab, ToggleContainer);
-        var toggle = go.GetComponent<SliceToggle>();
-        toggle.Label = label;
-        toggle.toggle.group = toggleGroup;
-        toggle.toggle.onValueChanged.AddListener(delegate(bool isOn) {
+        var sliceToggle = go.GetComponent<SliceToggle>();
+        sliceToggle.Label = label;
+        sliceToggle.toggle.group = toggleGroup;
+        sliceToggle.toggle.onValueChanged.AddListener(delegate(bool isOn) {
             if(isOn) {
                 ShowTab(prefabPath, flag);
             }
         });
         if(setIsOn) {
             // Turning the toggle on raises onValueChanged, which shows the tab immediately.
-            toggle.toggle.isOn = setIsOn;
+            sliceToggle.toggle.isOn = setIsOn;
         }
-        ToggleDic[flag] = toggle;
+        ToggleDic[flag] = sliceToggle;
     }
 
     public void SelectToggle(string flag, bool forceReload = false) {

@@ -48,10 +48,10 @@ public class TestBehaviour : MediatorBehaviour
     void ListMaskTextureColors()
     {
         string log = string.Empty;
-        foreach (var sign in MaskTextureData.ChannelColors)
+        foreach (var color in MaskTextureData.ChannelColors)
         {
             // Each colour is written as r, g and b hex, followed by a full-width comma.
-            log += (MathUtil.ToHex(sign.r) + MathUtil.ToHex(sign.g) + MathUtil.ToHex(sign.b) +"，");
+            log += (MathUtil.ToHex(color.r) + MathUtil.ToHex(color.g) + MathUtil.ToHex(color.b) +"，");
         }
         Debug.Log(log);
     }

@@ -9,8 +9,7 @@ public static class TransformUtil
 				string curName = objTransform.name;
 				while (objTransform.parent != null) {
 						objTransform = objTransform.parent;
-						string nName = objTransform.name + "." + curName;
-						curName = nName;
+						curName = objTransform.name + "." + curName;
 				}
 				return curName;
 		}
